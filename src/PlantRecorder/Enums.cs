@@ -1,6 +1,7 @@
 /*
  * Defines the app's categories for plant actions, plan file formats, action tags and plant types.
  * Each member has an explicit number, and the member at zero is the default value of its enum.
+ * plantFunctionCodes, last, holds the Tag a pasted plant is re-created with.
  */
 namespace PlantRecorder
 {
@@ -49,5 +50,14 @@ namespace PlantRecorder
         PLANT_TYPE_SHRUB = 7,
         PLANT_TYPE_TREE = 8,
         PLANT_TYPE_UNDEFINED = 9
+    }
+
+    /// <summary>
+    /// Put under the "Tag" extra of a plant's Intent, which is read back as a typeActionTag:
+    /// 18 is ACTION_TAG_NEW, so a re-created (pasted) plant is a new one.
+    /// </summary>
+    public enum plantFunctionCodes
+    {
+        PLANT_FUNC_RECREATE = 18
     }
 }

@@ -21,7 +21,6 @@ using Google.Android.Material.FloatingActionButton;
 
 using InAppBilling;
 using PlantRecorder.Utils;
-using PlantRecorder.Resources;
 using AndroidX.Core.Content.PM;
 using AndroidX.AppCompat.App;
 
@@ -31,7 +30,7 @@ using DialogFragment = AndroidX.Fragment.App.DialogFragment;
 namespace PlantRecorder
  {
 
-  [Activity(Label = "Plant Recorder", Icon = "@mipmap/icon", MainLauncher = false)]
+  [Activity(Label = "Plant Recorder", Icon = "@mipmap/icon", MainLauncher = true)]
   public class MainActivity : AndroidX.AppCompat.App.AppCompatActivity, GestureDetector.IOnGestureListener
     {
     readonly string APP_VERSION_KEY = "appVersionKey";
@@ -1293,6 +1292,7 @@ namespace PlantRecorder
 
       if (itemId == Resource.Id.action_Buy)
         {
+        displayBuyAllPlantsDialog();
         return true;
         }
 
@@ -1715,7 +1715,7 @@ namespace PlantRecorder
       {
       if (e.Id == productIdDisplayAllPlants)
         {
-        if (e.ErrorCode != ErrorCode.NoError)
+        if (e.ErrorCode != ErrorCode.OK)
           handlePurchaseError_AllPlants(e.ErrorCode);
         }
       else

@@ -1,5 +1,4 @@
 using Android.Content;
-using Android.Locations;
 using Android.Widget;
 
 using AndroidX.AppCompat.App;
@@ -16,7 +15,7 @@ namespace PlantRecorder
 			LocalCanvasView = canvasView;
 			displayActivity = activity;
 
-			plantLayout = displayActivity.FindViewById<RelativeLayout>(Resource.Id.PlantLayout);
+			plantLayout = displayActivity.FindViewById<RelativeLayout>(Resource.Id.plantContainerLayout);
 			screenWidth = displayActivity.Resources.DisplayMetrics.WidthPixels;
 			screenHeight = displayActivity.Resources.DisplayMetrics.HeightPixels;
 			displayStarted = false;

@@ -6,7 +6,6 @@ using Android.Content;
 using Android.Graphics;
 using AndroidX.Core.Graphics;
 using Android.Views;
-using Android.Webkit;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
@@ -212,7 +211,7 @@ namespace PlantRecorder
             }
             
             //Update spread depending on plant type
-            float defaultSpread = PlantTypeToSpread(derivedData.plantType);
+            float defaultSpread = PlantTypeToSpread(XMLToPlantType(XMLData.Type));
 
             //If spread not entered, used default spread for this type, otherwise use entered value.
 
@@ -296,7 +295,7 @@ namespace PlantRecorder
             // Apply the adapter to the spinner
             spinner.Adapter = adapter;
 
-            typeOfPlant type = (typeOfPlant) mainActivity.Intent.GetIntExtra("Type", (int) typeOfPlant.PLANT_TYPE_UNDEFINED);
+            typeOfPlant type = XMLToPlantType(XMLData.Type);
             spinner.SetSelection(FragmentTypeInfo.PlantTypeToSpinnerSelection(type));
         }
 

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using Android.Content;
 using Android.Net;
 using Android.OS;
-using Android.Preferences;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
@@ -90,7 +89,7 @@ namespace PlantRecorder
 				throw new Exception(errmes, e);
 			}
 
-			RelativeLayout PlanLayout = activity.FindViewById<RelativeLayout>(Resource.Id.plan_layout);
+			RelativeLayout PlanLayout = activity.FindViewById<RelativeLayout>(Resource.Id.plantContainerLayout);
 
 			foreach (XElement element in plantElements)
 			{
@@ -344,7 +343,7 @@ namespace PlantRecorder
 			if (showAllPlants)
 				plantsToUpdate = plantList.Where(p => p.isOfType(plantType)).ToList();
 			else
-				plantsToUpdate = plantList.Take(maxPlantsAllowed).Where(p => p.isOfType(plantType)).ToList();
+				plantsToUpdate = plantList.FindAll(p => p.isValid).Take(maxPlantsAllowed).Where(p => p.isOfType(plantType)).ToList();
 			if (null != plantsToUpdate)
 			{
 				foreach (Plant plant in plantsToUpdate)

@@ -9,7 +9,6 @@
 using Android.Util;
 using System.Threading;
 using AndroidX.AppCompat.App;
-using Android.Database;
 using System.Diagnostics;
 using System.Text;
 using System;
