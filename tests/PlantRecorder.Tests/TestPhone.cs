@@ -27,6 +27,9 @@ namespace PlantRecorder.Tests
       Phone.Launch();
       if (Phone.Top is AppIntro.AppIntro intro)
         {
+        for (int i = 0; i < 5; i++)
+          intro.Next();
+        Phone.Drain();
         Phone.Tap(Phone.Find("licence_accept"));
         intro.Done();
         Phone.Drain();
