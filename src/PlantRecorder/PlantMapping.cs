@@ -35,6 +35,11 @@ namespace PlantRecorder
 
 		internal PlantMapping(AppCompatActivity activity, Android.Net.Uri mappingDirUri, string fileName)
 		{
+			// start from the defaults: the values are static and may still hold an earlier mapping
+			translationX = translationY = translationDefault;
+			scaleFactor = scaleFactorDefault;
+			plantCoordsFlipped = flippedDefault;
+			planScalePointsTo1m = planScalePointsTo1mDefault;
 			// read file - if it doesn't exist write the file
 			if (!readMappingFile(activity, mappingDirUri, fileName))
 			{
