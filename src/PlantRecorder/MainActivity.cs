@@ -334,6 +334,7 @@ namespace PlantRecorder
       fabBulb.Click += fabBulbClickHandler;
 
       bgFabMenu.Click += (o, e) => { CloseFabMenu(); };
+      isFabOpen = false;
 
       canvasView = FindViewById<SkiaSharp.Views.Android.SKCanvasView>(Resource.Id.skCanvasView);
       plantLayout = FindViewById<RelativeLayout>(Resource.Id.plantContainerLayout);
@@ -908,6 +909,9 @@ namespace PlantRecorder
             {
             herbaceousEnabled = !herbaceousEnabled;
             fabHerbaceous.Animate().SetDuration(0).Alpha(alphaFabDisabled);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_ANNUAL, false);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_BIENNIAL, false);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_PERENNIAL, false);
             }
           break;
         case typeOfPlant.PLANT_TYPE_BULB:
@@ -915,6 +919,7 @@ namespace PlantRecorder
             {
             bulbsEnabled = !bulbsEnabled;
             fabBulb.Animate().SetDuration(0).Alpha(alphaFabDisabled);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_BULB, false);
             }
           break;
         case typeOfPlant.PLANT_TYPE_CLIMBER:
@@ -923,6 +928,8 @@ namespace PlantRecorder
             {
             shrubsClimbersEnabled = !shrubsClimbersEnabled;
             fabShrubClimber.Animate().SetDuration(0).Alpha(alphaFabDisabled);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_SHRUB, false);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_CLIMBER, false);
             }
           break;
         case typeOfPlant.PLANT_TYPE_GRASS:
@@ -930,6 +937,7 @@ namespace PlantRecorder
             {
             grassesEnabled = !grassesEnabled;
             fabGrass.Animate().SetDuration(0).Alpha(alphaFabDisabled);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_GRASS, false);
             }
           break;
         case typeOfPlant.PLANT_TYPE_FERN:
@@ -937,6 +945,7 @@ namespace PlantRecorder
             {
             fernsEnabled = !fernsEnabled;
             fabFern.Animate().SetDuration(0).Alpha(alphaFabDisabled);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_FERN, false);
             }
           break;
         case typeOfPlant.PLANT_TYPE_TREE:
@@ -944,6 +953,7 @@ namespace PlantRecorder
             {
             treesEnabled = !treesEnabled;
             fabTree.Animate().SetDuration(0).Alpha(alphaFabDisabled);
+            plantList.showPlantsOfType(typeOfPlant.PLANT_TYPE_TREE, false);
             }
           break;
         default:

@@ -145,6 +145,7 @@ namespace PlantRecorder
 			}
 			// write xml
 			writeXMLPlantList(activity, dirUri, fileName, "text/xml", dateString);
+			plantDataDate = dateString;
 		}
 
 		private void writeXMLPlantList(MainActivity activity, Android.Net.Uri dirUri, string outFileName, string mimeType, string dateString)
