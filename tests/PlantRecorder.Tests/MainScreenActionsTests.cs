@@ -30,10 +30,6 @@ namespace PlantRecorder.Tests
           i + 1, i == 0 ? "" : "<Type>" + "TSPGFB"[i % 6] + "</Type>", 60 + i % 6 * 90, 60 + i / 6 * 150)));
         File.WriteAllText(Path.Combine(folder, "PR_plants.xml"), "<Root><Date>" + date + "</Date>" + extra + plants + "</Root>");
         }
-      // StartWithFolder taps the licence only when it is on the screen: page to it first.
-      if (Phone.Launch() is AppIntro.AppIntro intro)
-        while (!(intro.CurrentSlide is LicenceFragment))
-          intro.Next();
       TestPhone.StartWithFolder();
       Dismiss();
       }

@@ -47,14 +47,6 @@ namespace PlantRecorder.Tests
       return c.Red > 100 && c.Green < 40 && c.Blue < 40;
       }
 
-    // The main screen with the sample plan: the intro's pages up to the licence, then TestPhone's start.
-    static MainActivity Start ()
-      {
-      if (Phone.Launch() is AppIntro.AppIntro intro)
-        for (int i = 0; i < 5; i++)
-          intro.Next();
-      return TestPhone.StartWithFolder();
-      }
 
     // From the main screen: menu Ruler, Continue, Next, and the two points pressed.
     static void MarkPoints ()
@@ -76,7 +68,7 @@ namespace PlantRecorder.Tests
     public void RulerContinueShowsPlanAndTwoLongPressesMarkRedPointsThenDistanceGivesScale ()
       {
       TestPhone.New();
-      Start();
+      TestPhone.StartWithFolder();
       Assert.True(Phone.Menu("action_Ruler"));
       Assert.Equal("Changing plant scale", Phone.TopDialog.Title);
       Phone.Press("Continue");
@@ -108,7 +100,7 @@ namespace PlantRecorder.Tests
     public void NoLeavesDistanceFieldAndYesSavesPointsTo1mThenPlantsAreSizedByIt ()
       {
       string storage = TestPhone.New();
-      Start();
+      TestPhone.StartWithFolder();
       int[] before = PlantSizes();
       float oldPointsTo1m = PointsTo1m(storage);
       MarkPoints();
@@ -136,7 +128,7 @@ namespace PlantRecorder.Tests
     public void CancelKeepsMainScreenZeroIsRefusedAndDecimalCommaIsRead ()
       {
       string storage = TestPhone.New();
-      MainActivity main = Start();
+      MainActivity main = TestPhone.StartWithFolder();
       string[] plants = Plants();
       Assert.True(Phone.Menu("action_Ruler"));
       Phone.Press("Cancel");
@@ -152,7 +144,7 @@ namespace PlantRecorder.Tests
       Assert.True(Phone.Find("Distance").IsShown);
 
       storage = TestPhone.New(locale: "de-DE");
-      Start();
+      TestPhone.StartWithFolder();
       MarkPoints();
       EnterDistance("1,5");
       Assert.Contains("Distance between points: 1,5m", Phone.Toasts);
