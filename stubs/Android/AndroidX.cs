@@ -7,16 +7,9 @@ using Android.OS;
 using Android.Views;
 using StandIn;
 
-namespace AndroidX.Activity
-  {
-  public class ComponentActivity : Android.App.Activity
-    {
-    }
-  }
-
 namespace AndroidX.Fragment.App
   {
-  public class FragmentActivity : AndroidX.Activity.ComponentActivity
+  public class FragmentActivity : Android.App.Activity
     {
     FragmentManager fragments;
 
@@ -30,7 +23,7 @@ namespace AndroidX.Fragment.App
 
   public class Fragment
     {
-    internal enum State { None, Created, Started, Resumed }
+    internal enum State { None, Created, Started }
 
     internal State state = State.None;
     internal ViewGroup container;
@@ -53,23 +46,13 @@ namespace AndroidX.Fragment.App
 
     public virtual void OnCreate (Bundle savedInstanceState) { }
     public virtual View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) { return null; }
-    public virtual void OnViewCreated (View view, Bundle savedInstanceState) { }
-    public virtual void OnStart () { }
-    public virtual void OnResume () { }
-    public virtual void OnPause () { }
-    public virtual void OnStop () { }
     public virtual void OnDestroyView () { }
-    public virtual void OnDestroy () { }
 
     internal virtual void CreateView ()
       {
       View = OnCreateView(new LayoutInflater(Activity), container, null);
-      if (View != null)
-        {
-        if (container != null && View.Parent == null)
-          container.AddView(View);
-        OnViewCreated(View, null);
-        }
+      if (View != null && container != null && View.Parent == null)
+        container.AddView(View);
       }
 
     internal virtual void Started () { }
@@ -98,12 +81,7 @@ namespace AndroidX.Fragment.App
             break;
           case State.Created:
             state = State.Started;
-            OnStart();
             Started();
-            break;
-          case State.Started:
-            state = State.Resumed;
-            OnResume();
             break;
           }
         }
@@ -111,18 +89,12 @@ namespace AndroidX.Fragment.App
         {
         switch (state)
           {
-          case State.Resumed:
-            state = State.Started;
-            OnPause();
-            break;
           case State.Started:
             state = State.Created;
-            OnStop();
             break;
           case State.Created:
             state = State.None;
             DestroyView();
-            OnDestroy();
             break;
           }
         }
@@ -139,8 +111,6 @@ namespace AndroidX.Fragment.App
       this.activity = activity;
       }
 
-    public IList<Fragment> Fragments { get { return fragments.AsReadOnly(); } }
-
     public Fragment FindFragmentByTag (string tag)
       {
       return fragments.Find(f => f.Tag == tag);
@@ -150,8 +120,6 @@ namespace AndroidX.Fragment.App
       {
       if (activity.IsDestroyed)
         return Fragment.State.None;
-      if (activity.IsResumed)
-        return Fragment.State.Resumed;
       return activity.IsStarted ? Fragment.State.Started : Fragment.State.Created;
       }
 
@@ -235,21 +203,6 @@ namespace AndroidX.AppCompat.App
       {
       actionBar = toolbar == null ? null : new ActionBar();
       }
-
-    public virtual bool OnSupportNavigateUp ()
-      {
-      return false;
-      }
-
-    // The toolbar's home/up button: OnOptionsItemSelected with Home, then OnSupportNavigateUp.
-    public override bool OnMenuItemSelected (IMenuItem item)
-      {
-      if (base.OnMenuItemSelected(item))
-        return true;
-      if (item.ItemId == Android.Resource.Id.Home && actionBar != null && actionBar.HomeAsUp)
-        return OnSupportNavigateUp();
-      return false;
-      }
     }
 
   public class ActionBar
@@ -281,7 +234,7 @@ namespace AndroidX.AppCompat.App
       if (index < 0 || !IsShowing)
         return false;
       var button = buttons[index];
-      button.Handler?.Invoke(this, new DialogClickEventArgs(button.Which));
+      button.Handler?.Invoke(this, new DialogClickEventArgs());
       Dismiss();
       return true;
       }
@@ -317,7 +270,6 @@ namespace AndroidX.AppCompat.App
 
       public Builder SetPositiveButton (string text, EventHandler<DialogClickEventArgs> handler) { return Button(text, -1, handler); }
       public Builder SetNegativeButton (string text, EventHandler<DialogClickEventArgs> handler) { return Button(text, -2, handler); }
-      public Builder SetNeutralButton (string text, EventHandler<DialogClickEventArgs> handler) { return Button(text, -3, handler); }
 
       public AlertDialog Create ()
         {
@@ -338,31 +290,6 @@ namespace AndroidX.AppCompat.Widget
   public class AppCompatButton : Android.Widget.Button
     {
     public AppCompatButton (Context context) : base(context) { }
-    }
-
-  public class AppCompatTextView : Android.Widget.TextView
-    {
-    public AppCompatTextView (Context context) : base(context) { }
-    }
-
-  public class AppCompatEditText : Android.Widget.EditText
-    {
-    public AppCompatEditText (Context context) : base(context) { }
-    }
-
-  public class AppCompatImageView : Android.Widget.ImageView
-    {
-    public AppCompatImageView (Context context) : base(context) { }
-    }
-
-  public class AppCompatCheckBox : Android.Widget.CheckBox
-    {
-    public AppCompatCheckBox (Context context) : base(context) { }
-    }
-
-  public class AppCompatSpinner : Android.Widget.Spinner
-    {
-    public AppCompatSpinner (Context context) : base(context) { }
     }
   }
 
@@ -411,7 +338,7 @@ namespace AndroidX.Core.Widget
     public static void SetAutoSizeTextTypeUniformWithConfiguration (Android.Widget.TextView textView, int autoSizeMinTextSize,
                                                                     int autoSizeMaxTextSize, int autoSizeStepGranularity, int unit)
       {
-      textView.SetTextSize((Android.Util.ComplexUnitType)unit, autoSizeMaxTextSize);
+      // The stand-in draws no text, so text sizes are not kept.
       }
     }
   }

@@ -30,7 +30,6 @@ namespace Android.App
     static readonly Application context = new Application();
 
     public static Context Context { get { return context; } }
-    public override Context ApplicationContext { get { return context; } }
     }
 
   public class Activity : Context
@@ -51,20 +50,16 @@ namespace Android.App
     public bool IsFinishing { get; private set; }
     public bool IsDestroyed { get { return state == State.Destroyed; } }
     public virtual MenuInflater MenuInflater { get { return new MenuInflater(this); } }
-    public virtual LayoutInflater LayoutInflater { get { return new LayoutInflater(this); } }
     public override Context BaseContext { get { return Application.Context; } }
 
     // Stand-in: what the device reads and drives.
-    public View ContentView { get { return Window.DecorView; } }
     public Menu OptionsMenu { get; private set; }
     public ActionMode CurrentActionMode { get; internal set; }
-    public bool IsResumed { get { return state == State.Resumed; } }
     internal bool IsStarted { get { return state == State.Started || state == State.Resumed || state == State.Paused; } }
 
     // ---- life cycle ----
     protected virtual void OnCreate (Bundle savedInstanceState) { }
     protected virtual void OnStart () { }
-    protected virtual void OnRestart () { }
     protected virtual void OnResume () { }
     protected virtual void OnPause () { }
     protected virtual void OnStop () { }
@@ -141,8 +136,6 @@ namespace Android.App
 
     void PerformStart ()
       {
-      if (state == State.Stopped)
-        OnRestart();
       state = State.Started;
       OnStart();
       StateChanged();
@@ -155,7 +148,7 @@ namespace Android.App
       state = State.Resumed;
       OnResume();
       StateChanged();
-      Window.Decor.Attach(this);
+      Window.Decor.Attach();
       if (!menuCreated)
         {
         menuCreated = true;
@@ -284,7 +277,7 @@ namespace Android.App
     public virtual void SetContentView (int layoutResId)
       {
       Window.Decor.RemoveAllViews();
-      LayoutInflater.Inflate(layoutResId, Window.Decor, true);
+      new LayoutInflater(this).Inflate(layoutResId, Window.Decor, true);
       }
 
     public virtual void SetContentView (View view)
@@ -399,7 +392,7 @@ namespace Android.App
         return;
       IsShowing = true;
       Phone.Dialogs.Add(this);
-      Window.Decor.Attach(context as Activity);
+      Window.Decor.Attach();
       }
 
     public void Dismiss ()

@@ -20,8 +20,6 @@ namespace AppIntro
     {
     readonly List<Fragment> slides = new List<Fragment>();
     ViewPager pager;
-    LinearLayout bar;
-    View separator;
     Button next;
     Button done;
 
@@ -33,8 +31,7 @@ namespace AppIntro
       pager = new ViewPager(this);
       pager.Id = View.GenerateViewId();
       pager.PageSelected += position => UpdateButtons();
-      separator = new View(this);
-      bar = new LinearLayout(this);
+      LinearLayout bar = new LinearLayout(this);
       next = new Button(this) { Text = "NEXT" };
       next.Click += (sender, e) => Next();
       done = new Button(this) { Text = "DONE" };
@@ -42,7 +39,6 @@ namespace AppIntro
       bar.AddView(next);
       bar.AddView(done);
       root.AddView(pager);
-      root.AddView(separator);
       root.AddView(bar);
       SetContentView(root);
       pager.Adapter = new SlideAdapter(this);
@@ -63,39 +59,25 @@ namespace AppIntro
       done.Visibility = last ? ViewStates.Visible : ViewStates.Gone;
       }
 
-    public bool SkipButtonShown { get; private set; } = true;
-
-    // The intro has no skip button of its own here; this records whether the app wants one.
+    // The stand-in's intro has no skip button, status bar or colours to set.
     public void ShowSkipButton (bool showButton)
       {
-      SkipButtonShown = showButton;
       }
 
     public void ShowStatusBar (bool show)
       {
-      if (show)
-        Window.ClearFlags(WindowManagerFlags.Fullscreen);
-      else
-        Window.AddFlags(WindowManagerFlags.Fullscreen);
       }
 
     public void SetBarColor (int color)
       {
-      bar.SetBackgroundColor(new Android.Graphics.Color(color));
       }
 
     public void SetSeparatorColor (int color)
       {
-      separator.SetBackgroundColor(new Android.Graphics.Color(color));
       }
 
     public virtual void OnDonePressed ()
       {
-      }
-
-    public virtual void OnDonePressed (Fragment currentFragment)
-      {
-      OnDonePressed();
       }
 
     // Stand-in: the slide on the screen.
@@ -125,7 +107,7 @@ namespace AppIntro
       {
       if (slides.Count == 0 || pager.CurrentItem != slides.Count - 1 || !MayLeaveSlide())
         return;
-      OnDonePressed(CurrentSlide);
+      OnDonePressed();
       }
 
     // The slides as pages; each is a fragment of this activity.

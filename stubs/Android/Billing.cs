@@ -116,14 +116,11 @@ namespace Android.BillingClient.Api
 
     public SkuDetails (string jsonSkuDetails)
       {
-      OriginalJson = jsonSkuDetails;
       using (JsonDocument document = JsonDocument.Parse(jsonSkuDetails))
         json = document.RootElement.Clone();
       }
 
-    public string OriginalJson { get; }
     public string Sku { get { return json.GetProperty("productId").GetString(); } }
-    public string Type { get { return json.GetProperty("type").GetString(); } }
     }
 
   public class SkuDetailsParams
@@ -261,7 +258,6 @@ namespace Android.BillingClient.Api
   public interface IBillingClientStateListener
     {
     void OnBillingSetupFinished (BillingResult billingResult);
-    void OnBillingServiceDisconnected ();
     }
 
   public interface ISkuDetailsResponseListener
@@ -304,13 +300,13 @@ namespace Android.BillingClient.Api
 
     public class Builder
       {
-      readonly Context context;
       IPurchasesUpdatedListener listener;
       bool pendingPurchases;
 
       internal Builder (Context context)
         {
-        this.context = context ?? throw new ArgumentException("Please provide a valid Context.");
+        if (context == null)
+          throw new ArgumentException("Please provide a valid Context.");
         }
 
       public Builder SetListener (IPurchasesUpdatedListener listener)
@@ -335,8 +331,6 @@ namespace Android.BillingClient.Api
         }
       }
 
-    public bool IsReady { get { return state == ClientState.Connected; } }
-
     static BillingResult Result (BillingResponseCode code, string message = "")
       {
       return new BillingResult(code, message);
@@ -348,17 +342,17 @@ namespace Android.BillingClient.Api
       {
       if (state == ClientState.Connected)
         {
-        listener.OnBillingSetupFinished(Result(BillingResponseCode.Ok));
+        Phone.Post(() => listener.OnBillingSetupFinished(Result(BillingResponseCode.Ok)));
         return;
         }
       if (state == ClientState.Closed)
         {
-        listener.OnBillingSetupFinished(Result(BillingResponseCode.DeveloperError, "Client was already closed and can't be reused."));
+        Phone.Post(() => listener.OnBillingSetupFinished(Result(BillingResponseCode.DeveloperError, "Client was already closed and can't be reused.")));
         return;
         }
       if (state == ClientState.Connecting)
         {
-        listener.OnBillingSetupFinished(Result(BillingResponseCode.DeveloperError, "Client is already in the process of connecting to billing service."));
+        Phone.Post(() => listener.OnBillingSetupFinished(Result(BillingResponseCode.DeveloperError, "Client is already in the process of connecting to billing service.")));
         return;
         }
       state = ClientState.Connecting;

@@ -12,10 +12,6 @@ namespace AndroidX.LocalBroadcastManager.Content
     readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> registrations = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
     Context appContext;
 
-    public LocalBroadcastManager ()
-      {
-      }
-
     public static LocalBroadcastManager GetInstance (Context context)
       {
       LocalBroadcastManager manager = Phone.Keep<LocalBroadcastManager>("LocalBroadcastManager");

@@ -108,9 +108,6 @@ namespace Android.Content
     public ActivityFlags Flags { get; set; }
     internal Type TargetType { get; }
 
-    // Stand-in: the extras by name, for the device and tests to read.
-    public IReadOnlyDictionary<string, object> Extras { get { return extras; } }
-
     public Intent AddFlags (ActivityFlags flags)
       {
       Flags |= flags;
@@ -312,11 +309,5 @@ namespace Android.Content
   // ---- dialogs ----
   public class DialogClickEventArgs : EventArgs
     {
-    public DialogClickEventArgs (int which)
-      {
-      Which = which;
-      }
-
-    public int Which { get; }
     }
   }

@@ -23,11 +23,6 @@ namespace Android.Graphics
       argb = (a & 0xff) << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff);
       }
 
-    public byte A { get { return (byte)(argb >> 24); } }
-    public byte R { get { return (byte)(argb >> 16); } }
-    public byte G { get { return (byte)(argb >> 8); } }
-    public byte B { get { return (byte)argb; } }
-
     public int ToArgb ()
       {
       return argb;
@@ -96,25 +91,5 @@ namespace Android.Graphics.Drawables
       {
       ColorFilter = filter;
       }
-    }
-
-  public class ColorDrawable : Drawable
-    {
-    public ColorDrawable (Android.Graphics.Color color)
-      {
-      Color = color;
-      }
-
-    public Android.Graphics.Color Color { get; }
-    }
-
-  public class BitmapDrawable : Drawable
-    {
-    public BitmapDrawable (Android.Graphics.Bitmap bitmap)
-      {
-      Bitmap = bitmap;
-      }
-
-    public Android.Graphics.Bitmap Bitmap { get; }
     }
   }

@@ -19,7 +19,6 @@ namespace Java.Lang
 
   public interface ICharSequence
     {
-    int Length ();
     }
 
   public static class CharSequence
@@ -43,11 +42,6 @@ namespace Java.Lang
     internal TextSequence (string text)
       {
       this.text = text;
-      }
-
-    public int Length ()
-      {
-      return text.Length;
       }
 
     public override string ToString ()
@@ -125,8 +119,7 @@ namespace Java.Util
     {
     public enum Category
       {
-      Display,
-      Format
+      Display
       }
 
     readonly string tag;
@@ -138,17 +131,12 @@ namespace Java.Util
 
     public static Locale GetDefault (Category category)
       {
-      return new Locale(StandIn.Phone.Locale ?? "en-GB");
+      return new Locale(StandIn.Phone.Locale);
       }
 
     public string ToLanguageTag ()
       {
       return tag;
-      }
-
-    public override string ToString ()
-      {
-      return tag.Replace('-', '_');
       }
     }
   }

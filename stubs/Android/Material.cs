@@ -3,7 +3,6 @@
 // keeps the selected tab and the pager's page together).
 using System.Collections.Generic;
 using Android.Content;
-using Android.Views;
 using Android.Widget;
 using AndroidX.ViewPager.Widget;
 
@@ -80,7 +79,6 @@ namespace Google.Android.Material.Tabs
         {
         this.parent = parent;
         Position = position;
-        Text = text;
         View = new LinearLayout(parent.Context);
         View.Click += (sender, e) => Select();
         TextView label = new TextView(parent.Context);
@@ -91,9 +89,7 @@ namespace Google.Android.Material.Tabs
       // The tab's view on the screen: the title, or the custom view once one is set. Tapping it selects the tab.
       public LinearLayout View { get; }
       public int Position { get; }
-      public string Text { get; }
       public global::Android.Views.View CustomView { get; private set; }
-      public bool IsSelected { get { return parent.SelectedTabPosition == Position; } }
 
       public Tab SetCustomView (global::Android.Views.View view)
         {

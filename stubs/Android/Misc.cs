@@ -25,14 +25,10 @@ namespace Android.Util
     {
     public int WidthPixels { get; } = Phone.ScreenWidth;
     public int HeightPixels { get; } = Phone.ScreenHeight;
-    public float Density { get; } = Phone.Density;
-    public int DensityDpi { get; } = Phone.DensityDpi;
     }
 
   public enum ComplexUnitType
     {
-    Px = 0,
-    Dip = 1,
     Sp = 2
     }
   }
@@ -41,22 +37,10 @@ namespace Android.Text
   {
   public class TextChangedEventArgs : EventArgs
     {
-    public TextChangedEventArgs (string text)
-      {
-      Text = text;
-      }
-
-    public string Text { get; }
     }
 
   public class AfterTextChangedEventArgs : EventArgs
     {
-    public AfterTextChangedEventArgs (string editable)
-      {
-      Editable = editable;
-      }
-
-    public string Editable { get; }
     }
   }
 
@@ -103,9 +87,6 @@ namespace Android.Runtime
   {
   public enum JniHandleOwnership
     {
-    DoNotTransfer = 0,
-    TransferLocalRef = 1,
-    TransferGlobalRef = 2
     }
 
   [AttributeUsage(AttributeTargets.All)]

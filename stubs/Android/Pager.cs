@@ -35,10 +35,6 @@ namespace AndroidX.ViewPager.Widget
     // The view of a page made by InstantiateItem.
     internal abstract View PageView (object page);
 
-    internal virtual void SetPrimaryItem (ViewGroup container, int position, object page)
-      {
-      }
-
     // The pages have changed (slides added): the pager makes the new ones.
     internal void NotifyDataSetChanged ()
       {
@@ -112,8 +108,6 @@ namespace AndroidX.ViewPager.Widget
         if (view != null)
           view.Visibility = i == current ? ViewStates.Visible : ViewStates.Gone;
         }
-      if (current < pages.Count)
-        adapter.SetPrimaryItem(this, current, pages[current]);
       }
     }
   }
@@ -122,7 +116,6 @@ namespace AndroidX.Fragment.App
   {
   public abstract class FragmentPagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
     {
-    public const int BEHAVIOR_SET_USER_VISIBLE_HINT = 0;
     public const int BEHAVIOR_RESUME_ONLY_CURRENT_FRAGMENT = 1;
 
     readonly FragmentManager fragmentManager;

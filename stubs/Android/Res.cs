@@ -177,7 +177,6 @@ namespace Android.Content.PM
 
   public enum PackageInfoFlags
     {
-    None = 0
     }
 
   public class PackageInfo

@@ -5,21 +5,18 @@ using System;
 using System.IO;
 using Android.Content;
 using Android.Views;
-using SkiaSharp;
 using StandIn;
 
 namespace SkiaSharp.Views.Android
   {
   public class SKPaintSurfaceEventArgs : EventArgs
     {
-    public SKPaintSurfaceEventArgs (SKSurface surface, SKImageInfo info)
+    public SKPaintSurfaceEventArgs (SKSurface surface)
       {
       Surface = surface;
-      Info = info;
       }
 
     public SKSurface Surface { get; }
-    public SKImageInfo Info { get; }
     }
 
   // Paints when its screen is first shown and after each Invalidate: a raster SKSurface of the
@@ -85,17 +82,11 @@ namespace SkiaSharp.Views.Android
       paintPosted = false;
       if (!IsShown || Width <= 0 || Height <= 0)
         return;
-      SKImageInfo info = new SKImageInfo(Width, Height);
-      SKSurface surface = SKSurface.Create(info);
-      OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
+      SKSurface surface = SKSurface.Create(new SKImageInfo(Width, Height));
+      PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface));
       surface.Canvas.Flush();
       PaintedSurface?.Dispose();
       PaintedSurface = surface;
-      }
-
-    protected virtual void OnPaintSurface (SKPaintSurfaceEventArgs e)
-      {
-      PaintSurface?.Invoke(this, e);
       }
     }
   }

@@ -22,10 +22,7 @@ namespace Android.Net
       int slash = text.IndexOf('/');
       string rest = text;
       if (colon > 0 && (slash < 0 || colon < slash))
-        {
-        Scheme = text.Substring(0, colon);
         rest = text.Substring(colon + 1);
-        }
       if (rest.StartsWith("//"))
         {
         int end = rest.IndexOfAny(new[] { '/', '?', '#' }, 2);
@@ -43,9 +40,7 @@ namespace Android.Net
       return new Uri(uriString);
       }
 
-    public string Scheme { get; }
     public string Authority { get; }
-    public string Path { get { return Decode(EncodedPath); } }
     internal string EncodedPath { get; }
 
     // The path's segments, each decoded.

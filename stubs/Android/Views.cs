@@ -93,12 +93,11 @@ namespace Android.Views
     public float PivotX { get; set; }
     public float PivotY { get; set; }
     public float Alpha { get; set; } = 1;
-    public float Z { get; set; }
     public float GetX () { return TranslationX; }
     public float GetY () { return TranslationY; }
     public void SetX (float x) { TranslationX = x; }
     public void SetY (float y) { TranslationY = y; }
-    public void SetZ (float z) { Z = z; }
+    public void SetZ (float z) { }
     public void SetPadding (int left, int top, int right, int bottom) { }
 
     public bool IsLayoutRequested { get { return false; } }
@@ -113,11 +112,6 @@ namespace Android.Views
     public bool IsFocused { get; private set; }
     public Android.OS.IBinder WindowToken { get { return attached ? FindRoot() as DecorView : null; } }
     public Drawable Background { get; set; } = new Drawable();
-
-    public void SetBackgroundColor (Android.Graphics.Color color)
-      {
-      Background = new ColorDrawable(color);
-      }
 
     // ---- events ----
     EventHandler click;
@@ -216,12 +210,10 @@ namespace Android.Views
         if (IsFocused && FindRoot() is DecorView decor && decor.Focused == this)
           decor.Focused = null;
         IsFocused = false;
-        OnDetachedFromWindow();
         }
       }
 
     protected internal virtual void OnAttachedToWindow () { }
-    protected internal virtual void OnDetachedFromWindow () { }
 
     public ViewPropertyAnimator Animate ()
       {
@@ -338,7 +330,7 @@ namespace Android.Views
 
     internal View Focused { get; set; }
 
-    public void Attach (Context owner)
+    public void Attach ()
       {
       AttachTree(true);
       }
@@ -359,18 +351,12 @@ namespace Android.Views
       this.context = context;
       }
 
-    public WindowManagerFlags Flags { get; private set; }
     public View DecorView { get { return Decor; } }
     internal DecorView Decor { get { return decor ?? (decor = new DecorView(context)); } }
 
+    // The stand-in has no status bar for the flags to hide.
     public void AddFlags (WindowManagerFlags flags)
       {
-      Flags |= flags;
-      }
-
-    public void ClearFlags (WindowManagerFlags flags)
-      {
-      Flags &= ~flags;
       }
     }
 
@@ -383,8 +369,6 @@ namespace Android.Views
       {
       this.context = context;
       }
-
-    public Context Context { get { return context; } }
 
     public static LayoutInflater From (Context context)
       {
@@ -437,8 +421,6 @@ namespace Android.Views
     public MotionEventActions Action { get; }
     public float X { get; }
     public float Y { get; }
-    public float GetX () { return X; }
-    public float GetY () { return Y; }
     public float GetX (int pointerIndex) { return X; }
     public float GetY (int pointerIndex) { return Y; }
     }
@@ -495,11 +477,8 @@ namespace Android.Views
           if (down == null)
             return false;
           CheckLongPress(e);
-          bool handled = false;
-          if (!scrolling && !longPressed)
-            handled = listener.OnSingleTapUp(e);
           down = null;
-          return handled;
+          return false;
 
         default:
           down = null;
@@ -521,11 +500,8 @@ namespace Android.Views
     public interface IOnGestureListener
       {
       bool OnDown (MotionEvent e);
-      bool OnFling (MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
       void OnLongPress (MotionEvent e);
       bool OnScroll (MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
-      void OnShowPress (MotionEvent e);
-      bool OnSingleTapUp (MotionEvent e);
       }
     }
 
@@ -533,7 +509,6 @@ namespace Android.Views
   public interface IMenuItem
     {
     int ItemId { get; }
-    string TitleFormatted { get; }
     bool IsVisible { get; }
     IMenuItem SetVisible (bool visible);
     }
@@ -696,9 +671,7 @@ namespace Android.Animation
 
     public interface IAnimatorListener
       {
-      void OnAnimationCancel (Animator animation);
       void OnAnimationEnd (Animator animation);
-      void OnAnimationRepeat (Animator animation);
       void OnAnimationStart (Animator animation);
       }
     }

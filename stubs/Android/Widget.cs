@@ -40,17 +40,13 @@ namespace Android.Widget
       get { return text; }
       set
         {
-        string old = text;
-        string now = value ?? "";
-        BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(old));
-        text = now;
-        AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(now));
+        BeforeTextChanged?.Invoke(this, new TextChangedEventArgs());
+        text = value ?? "";
+        AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
         }
       }
 
-    public string Hint { get; set; }
     public Color CurrentTextColor { get; private set; } = Color.Black;
-    public float TextSize { get; set; } = 14 * Phone.Density;
     public Android.Text.Method.IKeyListener KeyListener { get; set; }
 
     public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
@@ -60,11 +56,6 @@ namespace Android.Widget
     public void SetTextColor (Color color)
       {
       CurrentTextColor = color;
-      }
-
-    public void SetTextSize (Android.Util.ComplexUnitType unit, float size)
-      {
-      TextSize = unit == Android.Util.ComplexUnitType.Px ? size : size * Phone.Density;
       }
 
     // The keyboard's action key (Done) on this field.
@@ -135,21 +126,20 @@ namespace Android.Widget
       }
 
     public Drawable Drawable { get; private set; }
-    public Color? ColorFilter { get; private set; }
 
     public void SetImageResource (int resId)
       {
       Drawable = new Drawable { ResourceId = resId };
       }
 
+    // The stand-in draws no images: a bitmap, like a tint, is not kept.
     public void SetImageBitmap (Bitmap bitmap)
       {
-      Drawable = new BitmapDrawable(bitmap);
+      Drawable = new Drawable();
       }
 
     public void SetColorFilter (Color color)
       {
-      ColorFilter = color;
       }
     }
 
@@ -211,7 +201,6 @@ namespace Android.Widget
     {
     int Count { get; }
     object GetItem (int position);
-    long GetItemId (int position);
     View GetView (int position, View convertView, ViewGroup parent);
     View GetDropDownView (int position, View convertView, ViewGroup parent);
     }
@@ -220,7 +209,6 @@ namespace Android.Widget
     {
     public abstract int Count { get; }
     public abstract object GetItem (int position);
-    public virtual long GetItemId (int position) { return position; }
     public abstract View GetView (int position, View convertView, ViewGroup parent);
 
     public virtual View GetDropDownView (int position, View convertView, ViewGroup parent)
@@ -300,18 +288,6 @@ namespace Android.Widget
 
     public class ItemSelectedEventArgs : EventArgs
       {
-      public ItemSelectedEventArgs (AdapterView parent, View view, int position, long id)
-        {
-        Parent = parent;
-        View = view;
-        Position = position;
-        Id = id;
-        }
-
-      public AdapterView Parent { get; }
-      public View View { get; }
-      public int Position { get; }
-      public long Id { get; }
       }
     }
 
@@ -402,7 +378,7 @@ namespace Android.Widget
           return;
         reported = selected;
         if (selected >= 0)
-          ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, SelectedView, selected, adapter.GetItemId(selected)));
+          ItemSelected?.Invoke(this, new ItemSelectedEventArgs());
         });
       }
 

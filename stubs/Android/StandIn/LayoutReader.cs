@@ -44,7 +44,7 @@ namespace StandIn
 
     static View Create (Context context, XElement element)
       {
-      View view = (View)Activator.CreateInstance(ViewType(element.Name.LocalName, context, element.HasElements), context);
+      View view = (View)Activator.CreateInstance(ViewType(element.Name.LocalName), context);
       Apply(context, view, element);
       if (view is ViewGroup group)
         foreach (XElement child in element.Elements())
@@ -52,15 +52,12 @@ namespace StandIn
       return view;
       }
 
-    // A tag names a platform view (TextView), or a class in full (androidx.appcompat.widget.Toolbar);
-    // in an AppCompat activity the platform widgets are made as their AppCompat kin, as on the phone.
-    static Type ViewType (string tag, Context context, bool hasChildren)
+    // A tag names a platform view (TextView), or a class in full (androidx.appcompat.widget.Toolbar).
+    static Type ViewType (string tag)
       {
-      bool appCompat = context is AndroidX.AppCompat.App.AppCompatActivity;
-      string key = tag + (appCompat ? "+" : "");
-      if (tagTypes.TryGetValue(key, out Type known))
+      if (tagTypes.TryGetValue(tag, out Type known))
         return known;
-      Type type = null;
+      Type type;
       Assembly stubs = typeof(View).Assembly;
       if (tag.Contains('.'))
         {
@@ -69,18 +66,8 @@ namespace StandIn
                                                     && string.Equals(t.FullName, wanted, StringComparison.OrdinalIgnoreCase));
         }
       else
-        {
-        if (appCompat)
-          type = stubs.GetType("AndroidX.AppCompat.Widget.AppCompat" + tag);
-        type = type ?? stubs.GetType("Android.Widget." + tag) ?? stubs.GetType("Android.Views." + tag);
-        }
-      if (type == null)
-        {
-        // A view class the stand-in does not have: kept as a plain view or layout.
-        Phone.Print("[layout] no stand-in view for <" + tag + ">");
-        type = hasChildren ? typeof(FrameLayout) : typeof(View);
-        }
-      tagTypes[key] = type;
+        type = stubs.GetType("Android.Widget." + tag) ?? stubs.GetType("Android.Views." + tag);
+      tagTypes[tag] = type ?? throw new InvalidOperationException("No stand-in view for <" + tag + ">");
       return type;
       }
 
@@ -103,10 +90,6 @@ namespace StandIn
             if (view is TextView text)
               text.Text = Text(context, v);
             break;
-          case "hint":
-            if (view is TextView hinted)
-              hinted.Hint = Text(context, v);
-            break;
           case "checked":
             if (view is CompoundButton check)
               check.Checked = v == "true";
@@ -115,8 +98,8 @@ namespace StandIn
             view.FocusableInTouchMode = v == "true";
             break;
           case "src":
-            if (view is ImageView image && v.StartsWith("@drawable/"))
-              image.SetImageResource(Phone.ResourceValue("Drawable", RefName(v)));
+            if (view is ImageView image && (v.StartsWith("@drawable/") || v.StartsWith("@mipmap/")))
+              image.SetImageResource(Phone.ResourceValue(v.StartsWith("@drawable/") ? "Drawable" : "Mipmap", RefName(v)));
             break;
           }
         }

@@ -45,7 +45,6 @@ namespace StandIn
     public static int ScreenWidth { get; set; } = 1080;
     public static int ScreenHeight { get; set; } = 2160;
     public const float Density = 2.625f;
-    public const int DensityDpi = 420;
 
     // An object kept for the run (cleared by Reset), e.g. shared preferences, clipboard, granted permissions.
     internal static T Keep<T> (string key) where T : new()
