@@ -524,10 +524,7 @@ namespace PlantRecorder
         {
         try
           {
-          if (planType == planFileType.PLAN_FILE_TYPE_SVG_SAMPLE)
-            plantList.WriteXMLFile(this, PRdirectoryURI, cSamplePlantListFileName);
-          else
-            plantList.WriteXMLFile(this, PRdirectoryURI, plantListFilename);
+          plantList.WriteXMLFile(this, PRdirectoryURI, plantListFilename);
           }
         catch (Exception e)
           {
@@ -1250,10 +1247,7 @@ namespace PlantRecorder
           {
           try
             {
-            if (planType == planFileType.PLAN_FILE_TYPE_SVG_SAMPLE)
-              plantList.WriteXMLFile(this, PRdirectoryURI, cSamplePlantListFileName);
-            else
-              plantList.WriteXMLFile(this, PRdirectoryURI, plantListFilename);
+            plantList.WriteXMLFile(this, PRdirectoryURI, plantListFilename);
             }
           catch (Exception e)
             {
