@@ -14,17 +14,18 @@ namespace PlantRecorder.Tests
     {
     static string folder;
 
-    // The sample plan (800x1200, drawn at 1.35 from y 270 on the 1080x2160 screen), or my own plan
-    // (600x900 at 1.8 from y 270) with plants P01..Pnn: P01 has no type, then T S P G F B in turn.
-    static void Open (int ownPlants = 0, string date = "2023-Jan-15", string extra = "")
+    // The sample plan (800x1200, drawn at 1.35 from y 270 on the 1080x2160 screen), or my own plants P01..Pnn
+    // (P01 has no type, then T S P G F B in turn) on my own plan (600x900 at 1.8 from y 270) or on the sample plan.
+    static void Open (int ownPlants = 0, string date = "2023-Jan-15", string extra = "", bool ownPlan = true)
       {
       string storage = TestPhone.New();
       folder = Path.Combine(storage, "Documents", "PlantRecorder");
       Directory.CreateDirectory(folder);
       if (ownPlants > 0)
         {
-        File.WriteAllText(Path.Combine(folder, "PR_plan.svg"), "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"600\" height=\"900\">"
-          + "<rect width=\"600\" height=\"900\" fill=\"#C8E6C9\"/></svg>");
+        if (ownPlan)
+          File.WriteAllText(Path.Combine(folder, "PR_plan.svg"), "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"600\" height=\"900\">"
+            + "<rect width=\"600\" height=\"900\" fill=\"#C8E6C9\"/></svg>");
         string plants = string.Concat(Enumerable.Range(0, ownPlants).Select(i => string.Format(
           "<Plant><Name>P{0:00}</Name>{1}<Spread>1.0</Spread><LocX>{2}</LocX><LocY>{3}</LocY></Plant>",
           i + 1, i == 0 ? "" : "<Type>" + "TSPGFB"[i % 6] + "</Type>", 60 + i % 6 * 90, 60 + i / 6 * 150)));
@@ -157,7 +158,7 @@ namespace PlantRecorder.Tests
     [Fact]
     public void SaveBacksUpAnOlderListOnceWritesPlantCoordinatesAndLeavingSaves ()
       {
-      Open(6);
+      Open(6, ownPlan: false);  // my own list on the sample plan: Save writes my list, not the sample's
       string old = File.ReadAllText(Path.Combine(folder, "PR_plants.xml"));
       Act("P03", "pAction_move");
       Phone.LongPress(540, 1000);
@@ -165,7 +166,7 @@ namespace PlantRecorder.Tests
       Assert.Contains("Plant data saved", Phone.Toasts);
       Assert.Equal(old, File.ReadAllText(Path.Combine(folder, "PR_plants-2023-Jan-15.xml")));
       XElement p03 = Saved("P03");
-      Assert.Equal(("300", "405.5556", "M"), ((string)p03.Element("LocX"), (string)p03.Element("LocY"), (string)p03.Element("Tag")));
+      Assert.Equal(("400", "540.7407", "M"), ((string)p03.Element("LocX"), (string)p03.Element("LocY"), (string)p03.Element("Tag")));
       Assert.Equal(DateTime.Now.ToString("yyyy-MMM-dd", new System.Globalization.CultureInfo("en-GB")),
         (string)XElement.Load(Path.Combine(folder, "PR_plants.xml")).Element("Date"));
       Assert.Equal(6, XElement.Load(Path.Combine(folder, "PR_plants.xml")).Elements("Plant").Count());
@@ -176,6 +177,7 @@ namespace PlantRecorder.Tests
       Phone.Back();
       Assert.Null(Phone.Top);
       Assert.Single(Directory.GetFiles(folder, "PR_plants-*"));
+      Assert.Empty(Directory.GetFiles(folder, "PR_sampleplants*"));
       Assert.Equal("M", (string)Saved("P04").Element("Tag"));
 
       Phone.Launch();

@@ -161,32 +161,34 @@ namespace PlantRecorder.Tests
     [Fact]
     public void ZoomAndScrollMoveThePlanAndThePlantsStayOnIt ()
       {
-      NewPhone(("PR_plan.svg", WideSvg), ("PR_plants.xml", Plants));
+      // The mapping puts a plant at LocX x 0.5 + 300, LocY x 0.5 + 100 on the plan.
+      NewPhone(("PR_plan.svg", WideSvg), ("PR_plants.xml", Plants),
+        ("PR_mapping.xml", "<Root><Scale>0.5</Scale><ShiftX>300</ShiftX><ShiftY>100</ShiftY><Flipped>no</Flipped></Root>"));
       MainActivity main = Start();
       float fitted = main.plan.getCurrentScaleFactor();
       Assert.Equal(1.8f, fitted, 3);
-      OnPlan(main, "Oak", 300, 250);
+      OnPlan(main, "Oak", 450, 225);
 
       Phone.Tap(Phone.Find("buttonIdZoomIn"));
       Assert.Equal(2.7f, main.plan.getCurrentScaleFactor(), 3);
-      OnPlan(main, "Oak", 300, 250);
-      OnPlan(main, "Aster", 900, 250);
+      OnPlan(main, "Oak", 450, 225);
+      OnPlan(main, "Aster", 750, 225);
       Assert.Equal(new SKColor(0xE5, 0x39, 0x35), Pixel(main.plan.getTranslationX() + 900 * 2.7f, main.plan.getTranslationY() + 250 * 2.7f));
 
       Phone.Scroll(-300, 100);
       Assert.Equal(-540 - 300, main.plan.getTranslationX(), 1);
-      OnPlan(main, "Box", 600, 100);
+      OnPlan(main, "Box", 600, 150);
 
       Phone.Tap(Phone.Find("buttonIdZoomOut"));
       Phone.Tap(Phone.Find("buttonIdZoomOut"));
       Assert.Equal(fitted, main.plan.getCurrentScaleFactor(), 3);
-      OnPlan(main, "Box", 600, 100);
+      OnPlan(main, "Box", 600, 150);
 
       Phone.Tap(Phone.Find("buttonIdDisplayReset"));
       Assert.Equal((0f, 90f), (main.plan.getTranslationX(), main.plan.getTranslationY()));
       Phone.Scroll(1, 1);
       Assert.Equal(0f, main.plan.getTranslationX());
-      OnPlan(main, "Crocus", 1150, 450);
+      OnPlan(main, "Crocus", 875, 325);
       }
 
     [Fact]
