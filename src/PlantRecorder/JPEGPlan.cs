@@ -51,7 +51,7 @@ namespace PlantRecorder
                     LogFile.WriteError(msg);
                     throw new FileNotFoundException(msg);
                 }
-                // loadPlan returns null if the plan could not be loaded
+                // loadPlan returns null if the file is not an image that can be decoded
                 if (planBitmap != null)
                 {
                     drawingWidth = planBitmap.Width;
@@ -59,8 +59,9 @@ namespace PlantRecorder
                 }
                 else
                 {
-                    drawingWidth = 0;
-                    drawingHeight = 0;
+                    String msg = "Error opening JPEG file. " + name + " is not an image that can be read.";
+                    LogFile.WriteError(msg);
+                    throw new FileNotFoundException(msg);
                 }
             }
             else
@@ -123,7 +124,7 @@ namespace PlantRecorder
 
             try
             {
-                SKPaint blackPaint = new SKPaint();
+                using SKPaint blackPaint = new SKPaint();
                 blackPaint.Color = SKColors.DarkSlateGray;
                 blackPaint.IsStroke = true;
                 blackPaint.StrokeWidth = 2;

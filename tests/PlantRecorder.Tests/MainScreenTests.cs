@@ -156,6 +156,11 @@ namespace PlantRecorder.Tests
       float scale = main.plan.getCurrentScaleFactor();
       SKColor blue = Pixel(main.plan.getTranslationX() + 150 * scale, main.plan.getTranslationY() + 300 * scale);
       Assert.True(Math.Abs(blue.Blue - 0xC0) < 8 && Math.Abs(blue.Red - 0x20) < 8, blue.ToString());
+
+      // A JPEG that is no image: its error, and the app closes.
+      File.WriteAllText(Path.Combine(folder, "PR_plan.jpg"), "not a picture");
+      Assert.Null(Restart());
+      Assert.Contains("Error opening JPEG file. PR_plan.jpg is not an image that can be read.", Phone.Toasts);
       }
 
     [Fact]
