@@ -525,13 +525,12 @@ namespace PlantRecorder
         try
           {
           plantList.WriteXMLFile(this, PRdirectoryURI, plantListFilename);
+          plantDataHasChanged = false;
           }
         catch (Exception e)
           {
           displayErrorToast(e);
           }
-
-        plantDataHasChanged = false;
         }
 
 
@@ -1248,15 +1247,14 @@ namespace PlantRecorder
           try
             {
             plantList.WriteXMLFile(this, PRdirectoryURI, plantListFilename);
+            Toast saveMessage = Toast.MakeText(this, "Plant data saved", ToastLength.Long);
+            saveMessage.Show();
+            plantDataHasChanged = false;
             }
           catch (Exception e)
             {
             displayErrorToast(e);
             }
-
-          Toast saveMessage = Toast.MakeText(this, "Plant data saved", ToastLength.Long);
-          saveMessage.Show();
-          plantDataHasChanged = false;
           }
         return true;
         }

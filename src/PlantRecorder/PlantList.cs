@@ -157,7 +157,7 @@ namespace PlantRecorder
 				if (!dir.CanWrite())
 				{
 					Utils.LogFile.WriteError("Unable to write plant list to file " + outFileName + ".");
-					return;
+					throw new Exception("The folder cannot be written.");
 				}
 				bool fileBackedUp = Utils.PRFileUtils.backupExisting(dir, outFileName);
 

@@ -183,6 +183,19 @@ namespace PlantRecorder.Tests
       Phone.Launch();
       Dismiss();
       At(Plant("P04"), 540, 1800);
+
+      // With the folder gone, Save and a pause (the details screen) fail and say so; the move stays for leaving.
+      Act("P05", "pAction_move");
+      Phone.LongPress(540, 1400);
+      Directory.Move(folder, folder + "-gone");
+      Phone.Toasts.Clear();
+      Assert.True(Phone.Menu("action_Save"));
+      Assert.True(Phone.Tap(Plant("P05")));
+      Directory.Move(folder + "-gone", folder);
+      Assert.Equal(Enumerable.Repeat("Unable to open plant list file PR_plants.xml.  The folder cannot be written.", 2), Phone.Toasts);
+      Phone.Back();
+      Phone.Back();
+      Assert.Equal("M", (string)Saved("P05").Element("Tag"));
       }
 
     [Fact]
