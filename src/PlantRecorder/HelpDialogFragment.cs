@@ -18,16 +18,26 @@ namespace PlantRecorder
         private string text;
         private string imageName;
 
+        // The system re-creates a shown fragment through this constructor and hands back its Arguments
+        public HelpDialogFragment()
+        {
+        }
+
         public HelpDialogFragment(String dialogTitle, String dialogText, String imageName)
         {
-            this.title = dialogTitle;
-            this.text = dialogText;
-            this.imageName = imageName;
+            Arguments = new Bundle();
+            Arguments.PutString(nameof(title), dialogTitle);
+            Arguments.PutString(nameof(text), dialogText);
+            Arguments.PutString(nameof(imageName), imageName);
         }
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {            
+            this.title = Arguments.GetString(nameof(title));
+            this.text = Arguments.GetString(nameof(text));
+            this.imageName = Arguments.GetString(nameof(imageName));
             AndroidX.AppCompat.App.AlertDialog.Builder builder = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity, Resource.Style.CancelButtonColour);
+            builder.SetTitle(title);
             LayoutInflater inflater = (LayoutInflater)Activity.GetSystemService(Android.Content.Context.LayoutInflaterService);
 
             View view = inflater.Inflate(Resource.Layout.popup_dialog, null);

@@ -1766,20 +1766,30 @@ namespace PlantRecorder
     public class HelpDialogFragment : DialogFragment
       {
 
-      readonly string title;
-      readonly string text;
-      readonly string imageName;
+      string title;
+      string text;
+      string imageName;
+
+      // The system re-creates a shown fragment through this constructor and hands back its Arguments
+      public HelpDialogFragment ()
+        {
+        }
 
       public HelpDialogFragment (string dialogTitle, string dialogText, string imageName)
         {
-        title = dialogTitle;
-        text = dialogText;
-        this.imageName = imageName;
+        Arguments = new Bundle();
+        Arguments.PutString(nameof(title), dialogTitle);
+        Arguments.PutString(nameof(text), dialogText);
+        Arguments.PutString(nameof(imageName), imageName);
         }
       
       public override Dialog OnCreateDialog (Bundle savedInstanceState)
         {
+        title = Arguments.GetString(nameof(title));
+        text = Arguments.GetString(nameof(text));
+        imageName = Arguments.GetString(nameof(imageName));
         AlertDialog.Builder builder = new AlertDialog.Builder(Activity, Resource.Style.CustomAlertDialogTheme);
+        builder.SetTitle(title);
 
         // Establish the font, font sizes and spacing for the dialog
         var view = ((LayoutInflater)Activity.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.help_dialog, null);
