@@ -66,16 +66,21 @@ namespace PlantRecorder.Utils
                 try
                 {
                     Android.Net.Uri logUri = dirDocFile.CreateFile("text/plain", fileName).Uri;
+                    // A log opened by an earlier Create is closed first
+                    outputStream?.Close();
+                    pfd?.Close();
                     pfd = mainActivity.ContentResolver.OpenFileDescriptor(logUri, "w");
                     outputStream = new FileOutputStream(pfd.FileDescriptor);
-                    fileMutex = new Mutex();
                     // Writes a header line with the current date as dd-MMM-yyyy and the time as
                     // HH:mm, so every log opens with its start time.
                     outputStream.Write(Encoding.ASCII.GetBytes("STARTING ON: " + DateTime.Now.ToString("dd-MMM-yyyy") + ", " + DateTime.Now.ToString("HH:mm") + "\r\n"));
+                    fileMutex = new Mutex();
                 }
                 catch(System.Exception e)
                 {
                     Log.Error(Constants.PlantRecorder, "Unable to create log file for writing." + e.Message);
+                    fileMutex = null;
+                    pfd?.Close();
                     return false;
                 }
             }
@@ -104,8 +109,14 @@ namespace PlantRecorder.Utils
                     {
                         // ASCII encoding turns any non-ASCII character in the message into a
                         // question mark.
-                        outputStream.Write(Encoding.ASCII.GetBytes(errCode));
-                        fileMutex.ReleaseMutex();
+                        try
+                        {
+                            outputStream.Write(Encoding.ASCII.GetBytes(errCode));
+                        }
+                        finally
+                        {
+                            fileMutex.ReleaseMutex();
+                        }
                     }
                 }
                 catch
@@ -129,8 +140,14 @@ namespace PlantRecorder.Utils
                 {
                     if(fileMutex.WaitOne(mutexWaitTimeout))
                     {
-                        outputStream.Write(Encoding.ASCII.GetBytes(warnCode));
-                        fileMutex.ReleaseMutex();
+                        try
+                        {
+                            outputStream.Write(Encoding.ASCII.GetBytes(warnCode));
+                        }
+                        finally
+                        {
+                            fileMutex.ReleaseMutex();
+                        }
                     }
                 }
                 catch
@@ -152,8 +169,14 @@ namespace PlantRecorder.Utils
                 {
                     if(fileMutex.WaitOne(mutexWaitTimeout))
                     {
-                        outputStream.Write(Encoding.ASCII.GetBytes(infoCode));
-                        fileMutex.ReleaseMutex();
+                        try
+                        {
+                            outputStream.Write(Encoding.ASCII.GetBytes(infoCode));
+                        }
+                        finally
+                        {
+                            fileMutex.ReleaseMutex();
+                        }
                     }
                 }
                 catch
