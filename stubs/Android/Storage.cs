@@ -276,9 +276,14 @@ namespace Android.OS
 
     public Java.IO.FileDescriptor FileDescriptor { get; }
 
-    protected override void Dispose (bool disposing)
+    public void Close ()
       {
       FileDescriptor.Dispose();
+      }
+
+    protected override void Dispose (bool disposing)
+      {
+      Close();
       }
     }
   }

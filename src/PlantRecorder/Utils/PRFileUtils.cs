@@ -1,10 +1,10 @@
 /*
  * Copies files into a user-chosen document tree, taking the source either from bundled app assets
  * or from another file in that same tree, and renames or deletes earlier copies using a shared
- * name prefix. A failed copy is reported through LogFile and returns false, while the backup and
- * delete helpers swallow errors silently. The XML helpers run in order: OpenXMLFile builds a
- * tab-indented writer over the caller's stream, then WriteXMLHeader writes the declaration and
- * opens the Root element, which the caller later closes.
+ * name prefix. A failed copy returns false (an error while copying is also reported through
+ * LogFile), while the backup and delete helpers swallow errors silently. The XML helpers run in
+ * order: OpenXMLFile builds a tab-indented writer over the caller's stream, then WriteXMLHeader
+ * writes the declaration and opens the Root element, which the caller later closes.
  */
 using AndroidX.DocumentFile.Provider;
 using AndroidX.AppCompat.App;
@@ -20,6 +20,7 @@ namespace PlantRecorder.Utils
 
         public static bool copyFile(AppCompatActivity activity, Android.Net.Uri targetDirUri, string inFileName, string outFileName, string mimeType, bool fromAssets)
         {
+            Android.OS.ParcelFileDescriptor pfd = null;
             try
             {
                 DocumentFile tempFile = DocumentFile.FromTreeUri(activity.ApplicationContext, targetDirUri);
@@ -27,7 +28,7 @@ namespace PlantRecorder.Utils
                 {
                     // Mode "wt" opens the new document for writing with truncation.
                     DocumentFile dstFile = tempFile.CreateFile(mimeType, outFileName);
-                    Android.OS.ParcelFileDescriptor pfd = activity.ContentResolver.OpenFileDescriptor(dstFile.Uri, "wt");
+                    pfd = activity.ContentResolver.OpenFileDescriptor(dstFile.Uri, "wt");
                     using(System.IO.Stream inputStream = getStream(activity, tempFile, inFileName, fromAssets))
                     {
                         using(FileOutputStream outputStream = new FileOutputStream(pfd.FileDescriptor))
@@ -42,13 +43,19 @@ namespace PlantRecorder.Utils
                                 outputStream.Write(outputBytes, 0, inSize);
                         }
                     }
+                    return true;
                 }
-                return true;
+                return false;
             }
             catch(System.Exception e)
             {
                 LogFile.WriteError("Unable to copy file " + inFileName + "to " + outFileName + ": " + e.Message);
                 return false;
+            }
+            finally
+            {
+                // The output stream does not own the descriptor, so it is closed here.
+                pfd?.Close();
             }
         }
 
