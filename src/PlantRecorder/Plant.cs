@@ -240,7 +240,7 @@ namespace PlantRecorder
             }
             else
             {
-                XMLData.Spread = string.Format("{0:#.0}", defaultSpread);
+                XMLData.Spread = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:#.0}", defaultSpread);
             }
 
             //Update plant information as new data
@@ -608,7 +608,7 @@ namespace PlantRecorder
             {
                 try
                 {
-                    posX = float.Parse(XMLData.LocationX);
+                    posX = float.Parse(XMLData.LocationX, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -626,7 +626,7 @@ namespace PlantRecorder
             {
                 try
                 {
-                    posY = float.Parse(XMLData.LocationY);
+                    posY = float.Parse(XMLData.LocationY, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -653,7 +653,7 @@ namespace PlantRecorder
 
             try
             {
-                XMLData.LocationX = string.Format("{0}", newXPos);
+                XMLData.LocationX = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", newXPos);
             }
             catch
             {
@@ -675,7 +675,7 @@ namespace PlantRecorder
 
             try
             {
-                XMLData.LocationY = string.Format("{0}", newYPos);
+                XMLData.LocationY = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", newYPos);
             }
             catch
             {
@@ -1068,7 +1068,7 @@ namespace PlantRecorder
 
             try
             {
-                spreadMetres = float.Parse(XMLspread);
+                spreadMetres = float.Parse(XMLspread, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {

@@ -122,7 +122,7 @@ namespace PlantRecorder
 			{
 				try
 				{
-					retVal = float.Parse(xmlElement);
+					retVal = float.Parse(xmlElement, System.Globalization.CultureInfo.InvariantCulture);
 				}
 				catch (Exception e)
 				{
@@ -175,9 +175,9 @@ namespace PlantRecorder
 			try
 			{
 				writer.WriteComment("Plant-to-plan scale and translation factors.");
-				writer.WriteElementString("Scale", scaleFactor.ToString("0.000000"));
-				writer.WriteElementString("ShiftX", translationX.ToString("0.00"));
-				writer.WriteElementString("ShiftY", translationY.ToString("0.00"));
+				writer.WriteElementString("Scale", scaleFactor.ToString("0.000000", System.Globalization.CultureInfo.InvariantCulture));
+				writer.WriteElementString("ShiftX", translationX.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+				writer.WriteElementString("ShiftY", translationY.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
 			}
 			catch (Exception e)
 			{
@@ -217,7 +217,7 @@ namespace PlantRecorder
 				writer.WriteComment("Needed to get size of plants right relative to plan.");
 				writer.WriteComment("For example, if garden is 30m long and plan shows this as 600 pixels,");
 				writer.WriteComment("then PointsTo1m=600/30=20.");
-				string pointsTo1mString = planScalePointsTo1m.ToString("0.0000");
+				string pointsTo1mString = planScalePointsTo1m.ToString("0.0000", System.Globalization.CultureInfo.InvariantCulture);
 				writer.WriteElementString("PointsTo1m", pointsTo1mString);
 			}
 			catch (Exception e)
