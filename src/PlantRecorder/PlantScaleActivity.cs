@@ -174,6 +174,7 @@ namespace PlantRecorder
                         {
                             LogFile.WriteError("PlantScaleActivity: Unable to write mapping file " +
                                 mappingFileName + "; terminating.");
+                            Toast.MakeText(this, "Unable to save plant scale to " + mappingFileName + ".", ToastLength.Long).Show();
                         }
                         this.FinishAndRemoveTask();
                     }
