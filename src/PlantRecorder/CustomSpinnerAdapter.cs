@@ -45,7 +45,8 @@ namespace PlantRecorder
 
         public override View GetDropDownView(int position, View convertView, ViewGroup parent)
         {
-            View mView = base.GetDropDownView(position, convertView, parent);
+            // A recycled row may have been greyed, so enabled rows are made anew in their layout colour.
+            View mView = base.GetDropDownView(position, position > 3 && position < 7 ? convertView : null, parent);
             TextView mTextView = (TextView)mView;
             // Only drop-down rows are greyed; the closed spinner keeps its layout colour. The cast
             // assumes the drop-down item layout's root is a TextView.
