@@ -52,7 +52,7 @@ namespace PlantRecorder
 			};
 
 			// award
-			EditText awardsText = (EditText)rootView.FindViewById<EditText>(Resource.Id.AwardsValueField);
+			EditText awardsText = rootView.FindViewById<EditText>(Resource.Id.AwardsValueField);
 			awardsText.Text = Activity.Intent.GetStringExtra("Awards");
 			awardsText.FocusChange += (sender, e) =>
 			{
@@ -60,7 +60,7 @@ namespace PlantRecorder
 			};
 
             // height
-			EditText plantHeight = (EditText)rootView.FindViewById<EditText>(Resource.Id.HeightValueField);
+			EditText plantHeight = rootView.FindViewById<EditText>(Resource.Id.HeightValueField);
 			plantHeight.Text = Activity.Intent.GetStringExtra("Height");
 			plantHeight.FocusChange += (sender, e) =>
 			{
@@ -68,7 +68,7 @@ namespace PlantRecorder
 			};
 
             // spread
-			EditText plantSpread = (EditText)rootView.FindViewById<EditText>(Resource.Id.SpreadValueField);
+			EditText plantSpread = rootView.FindViewById<EditText>(Resource.Id.SpreadValueField);
 			plantSpread.Text = Activity.Intent.GetStringExtra("Spread");
 			plantSpread.EditorAction += plantSpread_EditorAction;
 			plantSpread.FocusChange += (sender, e) =>
@@ -97,7 +97,7 @@ namespace PlantRecorder
 			evergreenSpinner.ItemSelected += foliageTypeSpinner_ItemSelected;
 
 			// country of origin
-            EditText countryOfOrigin = (EditText)rootView.FindViewById<EditText>(Resource.Id.CountryValueField);
+            EditText countryOfOrigin = rootView.FindViewById<EditText>(Resource.Id.CountryValueField);
             countryOfOrigin.Text = Activity.Intent.GetStringExtra("Country");
 			countryOfOrigin.FocusChange += (sender, e) =>
 			{
@@ -105,7 +105,7 @@ namespace PlantRecorder
 			};
 
             // region of origin
-            EditText regionOfOrigin = (EditText)rootView.FindViewById<EditText>(Resource.Id.RegionValueField);
+            EditText regionOfOrigin = rootView.FindViewById<EditText>(Resource.Id.RegionValueField);
             regionOfOrigin.Text = Activity.Intent.GetStringExtra("Region");
 			regionOfOrigin.FocusChange += (sender, e) =>
 			{
@@ -113,7 +113,7 @@ namespace PlantRecorder
 			};
 
             // plant habitat
-            EditText habitat = (EditText)rootView.FindViewById<EditText>(Resource.Id.HabitatValueField);
+            EditText habitat = rootView.FindViewById<EditText>(Resource.Id.HabitatValueField);
 			habitat.Text = Activity.Intent.GetStringExtra("Habitat");
 			habitat.FocusChange += (sender, e) =>
 			{
@@ -121,7 +121,7 @@ namespace PlantRecorder
 			};
 
             // plant comment
-			EditText commentText = (EditText)rootView.FindViewById<EditText>(Resource.Id.CommentValueField);
+			EditText commentText = rootView.FindViewById<EditText>(Resource.Id.CommentValueField);
 			commentText.Text = Activity.Intent.GetStringExtra("Comment");
 			commentText.FocusChange += (sender, e) =>
 			{
@@ -172,7 +172,7 @@ namespace PlantRecorder
 				if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
 				{
 					Locale currentCulture = Locale.GetDefault(Locale.Category.Display);
-					view.KeyListener = (IKeyListener)DigitsKeyListener.GetInstance(currentCulture, false, true);
+					view.KeyListener = DigitsKeyListener.GetInstance(currentCulture, false, true);
 				}
 				else
 				{
@@ -180,7 +180,7 @@ namespace PlantRecorder
 					if (decimalSeparator != ".")
 					{
 						string allowedChars = "0123456789" + decimalSeparator;
-						view.KeyListener = (IKeyListener)DigitsKeyListener.GetInstance(allowedChars);
+						view.KeyListener = DigitsKeyListener.GetInstance(allowedChars);
 					}
 				}
 			}
@@ -240,7 +240,7 @@ namespace PlantRecorder
 				if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
 				{
 					Locale currentCulture = Locale.GetDefault(Locale.Category.Display);
-					view.KeyListener = (IKeyListener)DigitsKeyListener.GetInstance(currentCulture, false, true);
+					view.KeyListener = DigitsKeyListener.GetInstance(currentCulture, false, true);
 				}
 				else
 				{
@@ -248,7 +248,7 @@ namespace PlantRecorder
 					if (decimalSeparator != ".")
 					{
 						string allowedChars = "0123456789" + decimalSeparator;
-						view.KeyListener = (IKeyListener)DigitsKeyListener.GetInstance(allowedChars);
+						view.KeyListener = DigitsKeyListener.GetInstance(allowedChars);
 					}
 				}
 			}

@@ -1048,7 +1048,7 @@ namespace PlantRecorder
         {
             if (buttonData.ButtonId != BUTTON_NOT_CREATED)
             {
-                AppCompatButton button = (AppCompatButton)mainActivity.FindViewById<AppCompatButton>(buttonData.ButtonId);
+                AppCompatButton button = mainActivity.FindViewById<AppCompatButton>(buttonData.ButtonId);
                 try
                 {
                     plantLayout.RemoveView(button);
@@ -1395,7 +1395,7 @@ namespace PlantRecorder
 
         public void changeType(typeOfPlant newType)
         {
-            AppCompatButton button = (AppCompatButton)mainActivity.FindViewById<AppCompatButton>(buttonData.ButtonId);
+            AppCompatButton button = mainActivity.FindViewById<AppCompatButton>(buttonData.ButtonId);
             try
             {
                 plantLayout.RemoveView(button);
@@ -1438,7 +1438,7 @@ namespace PlantRecorder
             ConvertPlanPosXToXML(buttonData.centrePosX);
             ConvertPlanPosYToXML(buttonData.centrePosY);
 
-            AppCompatButton button = (AppCompatButton)mainActivity.FindViewById<AppCompatButton>(buttonData.ButtonId);
+            AppCompatButton button = mainActivity.FindViewById<AppCompatButton>(buttonData.ButtonId);
             if (button != null)
             {
                 button.SetX(buttonData.centrePosX * PlantMapping.getPlanDefaultScale() - buttonData.buttonSize / 2);
@@ -1489,7 +1489,7 @@ namespace PlantRecorder
 
             if (plantButton == null)
             {
-                plantButton = (AppCompatButton)mainActivity.FindViewById<AppCompatButton>(buttonData.ButtonId);
+                plantButton = mainActivity.FindViewById<AppCompatButton>(buttonData.ButtonId);
 
                 if (plantButton == null)
                 {
