@@ -29,8 +29,7 @@ namespace PlantRecorder
 
 		public static FragmentTypeInfo newInstance()
 		{
-			FragmentTypeInfo frag = new FragmentTypeInfo();
-			return frag;
+			return new FragmentTypeInfo();
 		}
 
 		public override void OnCreate(Bundle savedInstanceState)
@@ -672,13 +671,11 @@ namespace PlantRecorder
 			string colourStr;
 			if (hasFocus == true)
 			{
-				Android.Content.Res.Resources res = Resources;
-				colourStr = res.GetString(Resource.Color.text_box_highlight);
+				colourStr = Resources.GetString(Resource.Color.text_box_highlight);
 			}
 			else
 			{
-				Android.Content.Res.Resources res = Resources;
-				colourStr = res.GetString(Resource.Color.text_box_background);
+				colourStr = Resources.GetString(Resource.Color.text_box_background);
 			}
 			view.SetTextColor(Android.Graphics.Color.ParseColor(colourStr));
 		}

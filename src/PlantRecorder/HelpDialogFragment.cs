@@ -57,14 +57,7 @@ namespace PlantRecorder
             TextView messageTextview = view.FindViewById<TextView>(Resource.Id.message_for_popup);
             messageTextview.Text = text;
 
-            
-
-            Dialog myAlert = builder.Create();
-
-
-
-            return myAlert;
-
+            return builder.Create();
         }
     }
 }
