@@ -136,7 +136,7 @@ namespace PlantRecorder
 
             // A missing Tag extra reads as 0. Any value with no case in ActionToSpinnerSelection
             // selects position 0.
-            var plantTag = (typeActionTag)Activity.Intent.GetIntExtra("Tag", 0);
+            var plantTag = (typeActionTag)Activity.Intent.GetIntExtra("Tag", (int)typeActionTag.ACTION_TAG_NONE);
             try
             {
                 spinner.SetSelection(ActionToSpinnerSelection(plantTag));
@@ -196,7 +196,7 @@ namespace PlantRecorder
                 initialViewText = view.Text;
 
                 // numeric keyboard for price and allow specification of currency
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     Java.Util.Locale displayLocale = Java.Util.Locale.GetDefault(Java.Util.Locale.Category.Display);
 

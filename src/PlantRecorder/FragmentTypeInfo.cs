@@ -168,7 +168,7 @@ namespace PlantRecorder
 			if (hasFocus == true)
 			{
 				initialViewText = view.Text;
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+				if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
 				{
 					Locale currentCulture = Locale.GetDefault(Locale.Category.Display);
 					view.KeyListener = DigitsKeyListener.GetInstance(currentCulture, false, true);
@@ -236,7 +236,7 @@ namespace PlantRecorder
 			{
 				initialViewText = view.Text;
 				// check user will be able to enter locale-specific decimal point symbol
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+				if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
 				{
 					Locale currentCulture = Locale.GetDefault(Locale.Category.Display);
 					view.KeyListener = DigitsKeyListener.GetInstance(currentCulture, false, true);
@@ -372,7 +372,7 @@ namespace PlantRecorder
 			spinner.Adapter = adapter;
 
 			// Get data
-			typeOfPlant plantType = (typeOfPlant)Activity.Intent.GetIntExtra("Type", 9);
+			typeOfPlant plantType = (typeOfPlant)Activity.Intent.GetIntExtra("Type", (int)typeOfPlant.PLANT_TYPE_UNDEFINED);
 
 			// Preset display
 			spinner.SetSelection(PlantTypeToSpinnerSelection(plantType)); // preset dropdown

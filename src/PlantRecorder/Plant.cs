@@ -178,7 +178,7 @@ namespace PlantRecorder
             spinner.ItemSelected += new EventHandler<AdapterView.ItemSelectedEventArgs>(plantType_ItemSelected);
 
             EditText Spread = dialogView.FindViewById<EditText>(Resource.Id.quickEntry_Spread);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 Java.Util.Locale currentLocale = Java.Util.Locale.GetDefault(Java.Util.Locale.Category.Display);
                 Spread.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(currentLocale, false, true);

@@ -28,8 +28,8 @@ namespace PlantRecorder
 		public static float translationX = translationDefault;
 		public static float translationY = translationDefault;
 		public static bool plantCoordsFlipped = flippedDefault;
-		public static float scaleFactor = 1; // points on screen per PlantLocation.scale unit
-		public static float planScalePointsTo1m = 20;  // number of pixels (points) in plan corresponding to 1 metre; 
+		public static float scaleFactor = scaleFactorDefault; // points on screen per PlantLocation.scale unit
+		public static float planScalePointsTo1m = planScalePointsTo1mDefault;  // number of pixels (points) in plan corresponding to 1 metre; 
 																										 // needed to scale size of plant marker on screen
 		private static float planDefaultScale = scaleFactorDefault;
 

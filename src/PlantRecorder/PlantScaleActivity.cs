@@ -38,7 +38,7 @@ namespace PlantRecorder
 
         internal Android.Net.Uri PRUri;
 
-        float pointsTo1m = 20;
+        float pointsTo1m = PlantMapping.planScalePointsTo1mDefault;
 
         GestureDetector gestureDetector;
         int pointsSoFar;
@@ -48,7 +48,7 @@ namespace PlantRecorder
         {
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.plantscaleactivity);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 Window.AddFlags(WindowManagerFlags.Fullscreen);    // hide the status bar on Android 4.4 and higher
 
             canvasView = FindViewById<SKCanvasView>(Resource.Id.PlantScaleActivityCanvasView);
@@ -301,13 +301,13 @@ namespace PlantRecorder
         {
             if (hasFocus)
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 26) //if Android version 8 or later
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O) //if Android version 8 or later
                 {
                     Java.Util.Locale deviceLocale = Locale.GetDefault(Locale.Category.Display);
                     // choose the Number keyboard. Force it to include the decimal, and force it to exclude negative numbers.
                     view.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(deviceLocale, false, true);
                 }
-                if ((int)Android.OS.Build.VERSION.SdkInt < 26) //if Android version 7 or earlier
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O) //if Android version 7 or earlier
                 {
                     string numDecimalSep = System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator;
                     if (numDecimalSep != ".")       // not all devices have a '.' to use to separate decimal places

@@ -30,7 +30,7 @@ namespace PlantRecorder
 
             // Let the window of this activity use the full display area.
             // Prevents disconcerting shrinking of display when onscreen keyboard appears.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 this.Window.AddFlags(WindowManagerFlags.Fullscreen);
             }

@@ -23,6 +23,7 @@ namespace Android.OS
   public enum BuildVersionCodes
     {
     Kitkat = 19,
+    O = 26,
     Q = 29,
     R = 30
     }
