@@ -261,7 +261,7 @@ namespace PlantRecorder
 						if (Double.TryParse(view.Text, NumberStyles.Float, CultureInfo.CurrentUICulture, out Double plantSpread))
 						{
 							// limit spread to maximum allowed
-							float maxSpread = Activity.Intent.GetFloatExtra("MaxSpread", 2f);
+							float maxSpread = Activity.Intent.GetFloatExtra(Const_ID_IntentTags.IntentTag_maxSpread, 2f);
 							if (plantSpread > maxSpread)
 							{
 								plantSpread = maxSpread;

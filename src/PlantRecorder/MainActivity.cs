@@ -1270,14 +1270,14 @@ namespace PlantRecorder
           if (planFilename != null && mappingFilename != null && PRdirectoryURI != null)
             {
             Intent intent = new Intent(this, typeof(PlantScaleActivity));
-            intent.PutExtra("PlanPathAndFileName", planFilename);
-            intent.PutExtra("MappingPathAndFileName", mappingFilename);
-            intent.PutExtra("PRDirectoryUri", PRdirectoryURI.ToString());
+            intent.PutExtra(PlantScaleStrings.PLAN_FILE_NAME, planFilename);
+            intent.PutExtra(PlantScaleStrings.MAPPING_FILE_NAME, mappingFilename);
+            intent.PutExtra(PlantScaleStrings.PR_DIRECTORY_URI, PRdirectoryURI.ToString());
 
             if (planType == planFileType.PLAN_FILE_TYPE_SVG || planType == planFileType.PLAN_FILE_TYPE_SVG_SAMPLE)
-              intent.PutExtra("PlanFileTypeIsSVG", true);
+              intent.PutExtra(PlantScaleStrings.PLAN_FILE_TYPE_IS_SVG, true);
             else
-              intent.PutExtra("PlanFileTypeIsSVG", false);
+              intent.PutExtra(PlantScaleStrings.PLAN_FILE_TYPE_IS_SVG, false);
 
             FinishAndRemoveTask();
             StartActivity(intent);

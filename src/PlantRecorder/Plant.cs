@@ -1266,7 +1266,7 @@ namespace PlantRecorder
             dataMessageReceiver = new InformationBroadcastReceiver(this, mainActivity);
 
             LocalBroadcastManager.GetInstance(mainActivity).RegisterReceiver(dataMessageReceiver,
-                new IntentFilter("PlantRecorder.Plant.DataChanged"));
+                new IntentFilter(informationDisplayActivity.Event_PlantDataChanged));
 
 
             mainActivity.StartActivity(intent);
@@ -1580,7 +1580,7 @@ namespace PlantRecorder
             }
             intent.PutExtra("PurchaseDate", XMLData.PurchaseDate);
             intent.PutExtra("Note", XMLData.PlantNote);
-            intent.PutExtra("MaxSpread", CONST_maxSpread);
+            intent.PutExtra(Const_ID_IntentTags.IntentTag_maxSpread, CONST_maxSpread);
         }
 
         private static InformationBroadcastReceiver dataMessageReceiver;

@@ -61,10 +61,10 @@ namespace PlantRecorder
                 markerPaint.Color = SKColors.DarkRed;
             }
 
-            String planPathAndFileName = Intent.GetStringExtra("PlanPathAndFileName");
-            mappingFileName = Intent.GetStringExtra("MappingPathAndFileName");
-            PRUri = Android.Net.Uri.Parse(Intent.GetStringExtra("PRDirectoryUri"));
-            bool planFileTypeIsSVG = Intent.GetBooleanExtra("PlanFileTypeIsSVG", true);
+            String planPathAndFileName = Intent.GetStringExtra(PlantScaleStrings.PLAN_FILE_NAME);
+            mappingFileName = Intent.GetStringExtra(PlantScaleStrings.MAPPING_FILE_NAME);
+            PRUri = Android.Net.Uri.Parse(Intent.GetStringExtra(PlantScaleStrings.PR_DIRECTORY_URI));
+            bool planFileTypeIsSVG = Intent.GetBooleanExtra(PlantScaleStrings.PLAN_FILE_TYPE_IS_SVG, true);
 
             try
             {

@@ -4,7 +4,7 @@ namespace PlantRecorder
 {
     class PlantScaleStrings
     {
-        // used to save/load preferences
+        // keys of the Intent extras that MainActivity hands to PlantScaleActivity
         public const String PLAN_FILE_NAME = "PlanPathAndFileName";
         public const String MAPPING_FILE_NAME = "MappingPathAndFileName";
         public const String PLAN_FILE_TYPE_IS_SVG = "PlanFileTypeIsSVG";
