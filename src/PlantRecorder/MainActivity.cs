@@ -231,7 +231,7 @@ namespace PlantRecorder
           #region Open plant list
           if (plan != null && plantList == null)
             {
-            bool fnfok = true;
+            bool plantListExists = true;
 
             // Determine file name to use
             plantListFilename = cFileNameRoot + cPlantListTitle + cFileExtensionXML;
@@ -249,7 +249,7 @@ namespace PlantRecorder
               else
                 {
                 plantListFilename = cFileNameRoot + cPlantListTitle + cFileExtensionXML;
-                fnfok = false;
+                plantListExists = false;
 
                 AlertDialog.Builder alert = new AlertDialog.Builder(this, Resource.Style.CustomAlertDialogTheme);
                 alert.SetTitle("Starting new plant list");
@@ -264,7 +264,7 @@ namespace PlantRecorder
 
             try
               {
-              plantList = new PlantList(this, PRdirectoryURI, plantListFilename, fnfok);
+              plantList = new PlantList(this, PRdirectoryURI, plantListFilename, plantListExists);
               }
             catch
               {
@@ -737,14 +737,14 @@ namespace PlantRecorder
       if (plan == null)
         return rotationChanged;
 
-      int p = (int)plan.width();
-      int l = (int)plan.height();
+      int planWidth = (int)plan.width();
+      int planHeight = (int)plan.height();
 
-      if (p == 0 || l == 0)
+      if (planWidth == 0 || planHeight == 0)
         LogFile.WriteError("Plan width or height appear to be 0");
 
       var orientation = Resources.Configuration.Orientation;
-      if (p > l)
+      if (planWidth > planHeight)
         {
         if (orientation == Android.Content.Res.Orientation.Portrait)
           {
@@ -1116,13 +1116,13 @@ namespace PlantRecorder
       readonly bool pasteEnabled;
       readonly float planX, planY;
 
-      public ActionModeCallback (MainActivity parent, PlantList plantList, bool pasteEnabled, float PlanX, float PlanY)
+      public ActionModeCallback (MainActivity parent, PlantList plantList, bool pasteEnabled, float planX, float planY)
         {
         this.parent = parent;
         this.listOfPlants = plantList;
         this.pasteEnabled = pasteEnabled;
-        this.planX = PlanX;
-        this.planY = PlanY;
+        this.planX = planX;
+        this.planY = planY;
         }
 
       public bool OnCreateActionMode (ActionMode mode, IMenu menu)
@@ -1385,19 +1385,19 @@ namespace PlantRecorder
       {
       if (ex.InnerException != null)
         {
-        Toast noPlanErrorToast = Toast.MakeText(this, ex.Message + " " + ex.InnerException.Message, ToastLength.Long);
-        noPlanErrorToast.Show();
+        Toast errorToast = Toast.MakeText(this, ex.Message + " " + ex.InnerException.Message, ToastLength.Long);
+        errorToast.Show();
         }
       else
         {
-        Toast noPlanErrorToast = Toast.MakeText(this, ex.Message, ToastLength.Long);
-        noPlanErrorToast.Show();
+        Toast errorToast = Toast.MakeText(this, ex.Message, ToastLength.Long);
+        errorToast.Show();
         }
       }
     private void displayErrorToast (string errorString)
       {
-      Toast noPlanErrorToast = Toast.MakeText(this, errorString, ToastLength.Long);
-      noPlanErrorToast.Show();
+      Toast errorToast = Toast.MakeText(this, errorString, ToastLength.Long);
+      errorToast.Show();
       }
 
     #region Listeners - FAB Buttons
@@ -1794,16 +1794,16 @@ namespace PlantRecorder
         // Establish the font, font sizes and spacing for the dialog
         var view = ((LayoutInflater)Activity.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.help_dialog, null);
         builder.SetView(view);
-        ImageView help_image = view.FindViewById<ImageView>(Resource.Id.help_imageview);
+        ImageView helpImage = view.FindViewById<ImageView>(Resource.Id.help_imageview);
         int resID = Resources.GetIdentifier(imageName,"drawable",Activity.PackageName);
         if(resID!=0)
-          help_image.SetImageResource(resID);
+          helpImage.SetImageResource(resID);
         else
           LogFile.WriteError("Error: image " + imageName + " not found");
 
 
-        TextView text_view = view.FindViewById<TextView>(Resource.Id.help_textview);
-        text_view.Text = text;
+        TextView textView = view.FindViewById<TextView>(Resource.Id.help_textview);
+        textView.Text = text;
 
         return builder.Create();
         }
