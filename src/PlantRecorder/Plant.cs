@@ -155,12 +155,12 @@ namespace PlantRecorder
             mainActivity.plantDataHasChanged = true;
         }
 
-        internal Plant(float PosX, float PosY, MainActivity mainActivity, RelativeLayout layout)
+        internal Plant(float posX, float posY, MainActivity mainActivity, RelativeLayout layout)
         {
             this.mainActivity = mainActivity;
             plantLayout = layout;
 
-            CreateDefaultXMLData(PosX, PosY);
+            CreateDefaultXMLData(posX, posY);
             DisplayPlantQuickEntryDialog();
         }
 
@@ -177,11 +177,11 @@ namespace PlantRecorder
             SpinnerPlantType_initialise(spinner);
             spinner.ItemSelected += new EventHandler<AdapterView.ItemSelectedEventArgs>(plantType_ItemSelected);
 
-            EditText Spread = dialogView.FindViewById<EditText>(Resource.Id.quickEntry_Spread);
+            EditText spreadEntry = dialogView.FindViewById<EditText>(Resource.Id.quickEntry_Spread);
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 Java.Util.Locale currentLocale = Java.Util.Locale.GetDefault(Java.Util.Locale.Category.Display);
-                Spread.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(currentLocale, false, true);
+                spreadEntry.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(currentLocale, false, true);
             }
             else
             {
@@ -189,7 +189,7 @@ namespace PlantRecorder
                 if (currentDecimalSeparator != ".")
                 {
                     string permittedChars = "0123456789" + currentDecimalSeparator;
-                    Spread.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(permittedChars);
+                    spreadEntry.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance(permittedChars);
                 }
             }
 
@@ -488,7 +488,7 @@ namespace PlantRecorder
             if (intent.HasExtra("Tag"))
             {
                 derivedData.plantTag = (typeActionTag)intent.GetIntExtra("Tag", (int)typeActionTag.ACTION_TAG_NONE);
-                XMLData.Action = PlantTagTypetoXML(derivedData.plantTag);
+                XMLData.Action = PlantTagTypeToXML(derivedData.plantTag);
                 if (derivedData.plantTag != typeActionTag.ACTION_TAG_NEW
                     && derivedData.plantTag != typeActionTag.ACTION_TAG_MOVED)
                 {
@@ -505,15 +505,15 @@ namespace PlantRecorder
             //This comes before plant type
             if (intent.HasExtra("LocX"))
             {
-                float LocationX = intent.GetFloatExtra("LocX", 0f);
-                ConvertPlanPosXToXML(LocationX);
+                float locationX = intent.GetFloatExtra("LocX", 0f);
+                ConvertPlanPosXToXML(locationX);
                 dataUpdated = true;
             }
 
             if (intent.HasExtra("LocY"))
             {
-                float LocationY = intent.GetFloatExtra("LocY", 0f);
-                ConvertPlanPosYToXML(LocationY);
+                float locationY = intent.GetFloatExtra("LocY", 0f);
+                ConvertPlanPosYToXML(locationY);
                 dataUpdated = true;
             }
 
@@ -979,7 +979,7 @@ namespace PlantRecorder
             }
         }
 
-        private string PlantTagTypetoXML(typeActionTag tagType)
+        private string PlantTagTypeToXML(typeActionTag tagType)
         {
             switch (tagType)
             {
@@ -1360,7 +1360,7 @@ namespace PlantRecorder
                             //Change action tag to removed (displayed in information fragment)
                             plant.derivedData.plantTag = typeActionTag.ACTION_TAG_REMOVED;
                             plant.derivedData.isValidPlant = false;
-                            plant.XMLData.Action = plant.PlantTagTypetoXML(typeActionTag.ACTION_TAG_REMOVED);
+                            plant.XMLData.Action = plant.PlantTagTypeToXML(typeActionTag.ACTION_TAG_REMOVED);
                             parent.plantDataHasChanged = true;
                             Toast.MakeText(parent, plant.XMLData.Name + " deleted", ToastLength.Short).Show();
                         });
@@ -1453,7 +1453,7 @@ namespace PlantRecorder
                 {
                     //moved plant now leaves NEW and TO BE PLANTED alone
                     derivedData.plantTag = typeActionTag.ACTION_TAG_MOVED;
-                    XMLData.Action = PlantTagTypetoXML(typeActionTag.ACTION_TAG_MOVED);
+                    XMLData.Action = PlantTagTypeToXML(typeActionTag.ACTION_TAG_MOVED);
                 }
             }
 

@@ -89,13 +89,13 @@ namespace PlantRecorder
 				throw new Exception(errmes, e);
 			}
 
-			RelativeLayout PlanLayout = activity.FindViewById<RelativeLayout>(Resource.Id.plantContainerLayout);
+			RelativeLayout plantLayout = activity.FindViewById<RelativeLayout>(Resource.Id.plantContainerLayout);
 
 			foreach (XElement element in plantElements)
 			{
 				if (element.Name == "Plant")
 				{
-					Plant plant = new(element, activity, PlanLayout);
+					Plant plant = new(element, activity, plantLayout);
 					try
 					{
 						plantList.Add(plant);
@@ -352,12 +352,12 @@ namespace PlantRecorder
 			}
 		}
 
-		public bool newPlant(float PosX, float PosY, MainActivity mainActivity, RelativeLayout layout)
+		public bool newPlant(float posX, float posY, MainActivity mainActivity, RelativeLayout layout)
 		{
 			if (morePlantsAllowed())
 			{
 				//	Create new object of type Plant and add to plant list
-				Plant newPlant = new(PosX, PosY, mainActivity, layout);
+				Plant newPlant = new(posX, posY, mainActivity, layout);
 				plantList.Add(newPlant);
 				return true;
 			}
