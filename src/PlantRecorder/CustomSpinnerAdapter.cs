@@ -46,12 +46,12 @@ namespace PlantRecorder
         public override View GetDropDownView(int position, View convertView, ViewGroup parent)
         {
             // A recycled row may have been greyed, so enabled rows are made anew in their layout colour.
-            View mView = base.GetDropDownView(position, position > 3 && position < 7 ? convertView : null, parent);
-            TextView mTextView = (TextView)mView;
+            View view = base.GetDropDownView(position, position > 3 && position < 7 ? convertView : null, parent);
+            TextView textView = (TextView)view;
             // Only drop-down rows are greyed; the closed spinner keeps its layout colour. The cast
             // assumes the drop-down item layout's root is a TextView.
-            if (position > 3 && position < 7) mTextView.SetTextColor(Color.Gray);
-            return mView;
+            if (position > 3 && position < 7) textView.SetTextColor(Color.Gray);
+            return view;
         }
     }
 

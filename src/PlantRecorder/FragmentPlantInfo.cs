@@ -86,7 +86,7 @@ namespace PlantRecorder
 
             dateView = view.FindViewById<EditText>(Resource.Id.fc_datePurchased);
             dateView.Text = Activity.Intent.GetStringExtra("PurchaseDate");
-            dateView.FocusChange += _dateViewFocus;
+            dateView.FocusChange += DateView_FocusChange;
             dateView.BeforeTextChanged += DateView_BeforeTextChanged;
             dateView.AfterTextChanged += DateView_AfterTextChanged;
 
@@ -119,18 +119,18 @@ namespace PlantRecorder
             // The list order fixes each tag's position: the empty entry at 0 means no tag, and
             // entries 1 to 6 follow the order returned by ActionToSpinnerSelection and the enabled
             // rows of CustomSpinnerAdapter.
-            System.Collections.Generic.List<string> planttypes = new System.Collections.Generic.List<string>();
+            System.Collections.Generic.List<string> actionTags = new System.Collections.Generic.List<string>();
 
-            planttypes.Add("");
-            planttypes.Add(GetString(Resource.String.fieldActionTag_2left));
-            planttypes.Add(GetString(Resource.String.fieldActionTag_2top));
-            planttypes.Add(GetString(Resource.String.fieldActionTag_notPresent));
-            planttypes.Add(GetString(Resource.String.fieldActionTag_present));
-            planttypes.Add(GetString(Resource.String.fieldActionTag_recordedNew));
-            planttypes.Add(GetString(Resource.String.fieldActionTag_recordedRemoved));
+            actionTags.Add("");
+            actionTags.Add(GetString(Resource.String.fieldActionTag_2left));
+            actionTags.Add(GetString(Resource.String.fieldActionTag_2top));
+            actionTags.Add(GetString(Resource.String.fieldActionTag_notPresent));
+            actionTags.Add(GetString(Resource.String.fieldActionTag_present));
+            actionTags.Add(GetString(Resource.String.fieldActionTag_recordedNew));
+            actionTags.Add(GetString(Resource.String.fieldActionTag_recordedRemoved));
 
             var adapter = new CustomSpinnerAdapter(Activity.ApplicationContext,
-                Resource.Layout.spinner_item_custom, planttypes);
+                Resource.Layout.spinner_item_custom, actionTags);
             adapter.SetDropDownViewResource(Resource.Layout.spinner_dropdownitem_custom);
             spinner.Adapter = adapter;
 
@@ -181,10 +181,10 @@ namespace PlantRecorder
         {
             if (e.ActionId == ImeAction.Done)
             {
-                EditText _editText = (EditText)sender;
-                _editText.ClearFocus();
+                EditText editText = (EditText)sender;
+                editText.ClearFocus();
                 InputMethodManager mgr = (InputMethodManager)Context.GetSystemService(Android.Content.Context.InputMethodService);
-                mgr.HideSoftInputFromWindow(_editText.WindowToken, 0);
+                mgr.HideSoftInputFromWindow(editText.WindowToken, 0);
             }
         }
 
@@ -204,11 +204,11 @@ namespace PlantRecorder
                 }
                 else
                 {
-                    string currencySymbol = System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.CurrencyDecimalSeparator;
+                    string currencyDecimalSeparator = System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.CurrencyDecimalSeparator;
 
-                    if (currencySymbol != ".")
+                    if (currencyDecimalSeparator != ".")
                     {
-                        string allowedCharacters = "0123456789" + currencySymbol;
+                        string allowedCharacters = "0123456789" + currencyDecimalSeparator;
                         view.KeyListener = DigitsKeyListener.GetInstance(allowedCharacters);
                     }
                 }
@@ -254,7 +254,7 @@ namespace PlantRecorder
             }
         }
 
-        private void _dateViewFocus(object sender, EventArgs eventArgs)
+        private void DateView_FocusChange(object sender, EventArgs eventArgs)
         {
             var eventArgsFocus = (View.FocusChangeEventArgs)eventArgs;
             if (eventArgsFocus.HasFocus)
@@ -270,7 +270,7 @@ namespace PlantRecorder
                     }
                     catch
                     {
-                        LogFile.WriteError("_dateViewFocus(): Unable to format date.");
+                        LogFile.WriteError("DateView_FocusChange(): Unable to format date.");
                     }
                 });
 
@@ -283,22 +283,22 @@ namespace PlantRecorder
 
         private void DateView_BeforeTextChanged(object sender, TextChangedEventArgs e)
         {
-            EditText _editText = (EditText)sender;
+            EditText editText = (EditText)sender;
             // This snapshot is taken before every text change, including the one from the picker
             // callback.
-            initialViewText = _editText.Text;
+            initialViewText = editText.Text;
         }
 
         private void DateView_AfterTextChanged(object sender, AfterTextChangedEventArgs e)
         {
-            EditText _editText = (EditText)sender;
+            EditText editText = (EditText)sender;
             // Only a real change is sent, so picking the same date again sends nothing. Focus is
             // cleared either way.
-            if (_editText.Text != initialViewText)
+            if (editText.Text != initialViewText)
             {
-                informationDisplayActivity.IntentSetPurchaseDate(_editText.Text);
+                informationDisplayActivity.IntentSetPurchaseDate(editText.Text);
             }
-            _editText.ClearFocus();
+            editText.ClearFocus();
         }
 
         void HandleFocusChange_IndividualComment(bool hasFocus, EditText view)

@@ -24,7 +24,7 @@ namespace PlantRecorder
 		private Boolean waterSpinnerInitialised = false;
 		private Boolean evergreenSpinnerInitialised = false;
 
-		private TextView namefieldTitle;
+		private TextView nameFieldTitle;
 		private String initialViewText;
 
 		public static FragmentTypeInfo newInstance()
@@ -42,7 +42,7 @@ namespace PlantRecorder
             View rootView = inflater.Inflate(Resource.Layout.fragment_type_info, container, false);
 
 			// name
-            namefieldTitle = rootView.FindViewById<TextView>(Resource.Id.nameTitleField); 
+            nameFieldTitle = rootView.FindViewById<TextView>(Resource.Id.nameTitleField); 
             EditText nameText = rootView.FindViewById<EditText>(Resource.Id.nameValueField);
             nameText.Text = Activity.Intent.GetStringExtra("Name");
 			nameText.FocusChange += (sender, e) =>
@@ -317,7 +317,7 @@ namespace PlantRecorder
 		void shadeSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
 			// close the keyboard
-			namefieldTitle.RequestFocus();
+			nameFieldTitle.RequestFocus();
 
 			if (shadeSpinnerInitialised == true)
 			{
@@ -349,7 +349,7 @@ namespace PlantRecorder
 		void waterSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
 			// close the keyboard
-			namefieldTitle.RequestFocus();
+			nameFieldTitle.RequestFocus();
 
 			if (waterSpinnerInitialised == true)
 			{
@@ -380,7 +380,7 @@ namespace PlantRecorder
 		void plantType_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
 			// close the keyboard
-			namefieldTitle.RequestFocus();
+			nameFieldTitle.RequestFocus();
 			if (plantTypeSpinnerInitialised == true)
 			{
 				var spinner = (Spinner)sender;
@@ -406,7 +406,7 @@ namespace PlantRecorder
 		void foliageTypeSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
 			// close the keyboard
-			namefieldTitle.RequestFocus();
+			nameFieldTitle.RequestFocus();
 
 			// ignore the first callback as the callback happens at startup
 			if (evergreenSpinnerInitialised == true)

@@ -84,12 +84,12 @@ namespace PlantRecorder
 		{
 			// returns true if a particular screen point is within the Plan bitmap's bounds
 
-			SKMatrix myMatrix1 = new SKMatrix(
+			SKMatrix planToScreen = new SKMatrix(
 					currentScaleFactor,    0 , PlanTranslationX,
 					0,    currentScaleFactor , PlanTranslationY,
 					0,    0, 1);
 
-			if (myMatrix1.TryInvert (out SKMatrix inverse))
+			if (planToScreen.TryInvert (out SKMatrix inverse))
 			{
 				SKPoint coordOnPlan = inverse.MapPoint(Xin, Yin);
 
