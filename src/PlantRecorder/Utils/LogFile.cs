@@ -100,7 +100,7 @@ namespace PlantRecorder.Utils
         [Conditional("LOGERRORS")]
         public static void WriteError(string LogMessage)
         {
-            string errCode = "ERROR: " + LogMessage + "\r\n";
+            string errorLine = "ERROR: " + LogMessage + "\r\n";
             if(fileMutex != null)
             {
                 try
@@ -111,7 +111,7 @@ namespace PlantRecorder.Utils
                         // question mark.
                         try
                         {
-                            outputStream.Write(Encoding.ASCII.GetBytes(errCode));
+                            outputStream.Write(Encoding.ASCII.GetBytes(errorLine));
                         }
                         finally
                         {
@@ -123,17 +123,17 @@ namespace PlantRecorder.Utils
                 {
                     // Any exception while waiting or writing sends the message to the system log
                     // instead.
-                    Log.Error(Constants.PlantRecorder, errCode);
+                    Log.Error(Constants.PlantRecorder, errorLine);
                 }
             }
             else
-                Log.Error(Constants.PlantRecorder, errCode);
+                Log.Error(Constants.PlantRecorder, errorLine);
         }
 
         [Conditional("LOGWARNINGS")]
         public static void WriteWarning(string LogMessage)
         {
-            string warnCode = "WARNING: " + LogMessage + "\r\n";
+            string warningLine = "WARNING: " + LogMessage + "\r\n";
             if(fileMutex != null)
             {
                 try
@@ -142,7 +142,7 @@ namespace PlantRecorder.Utils
                     {
                         try
                         {
-                            outputStream.Write(Encoding.ASCII.GetBytes(warnCode));
+                            outputStream.Write(Encoding.ASCII.GetBytes(warningLine));
                         }
                         finally
                         {
@@ -152,17 +152,17 @@ namespace PlantRecorder.Utils
                 }
                 catch
                 {
-                    Log.Warn(Constants.PlantRecorder, warnCode);
+                    Log.Warn(Constants.PlantRecorder, warningLine);
                 }
             }
             else
-                Log.Warn(Constants.PlantRecorder, warnCode);
+                Log.Warn(Constants.PlantRecorder, warningLine);
         }
 
         [Conditional("LOGINFO")]
         public static void WriteInfo(string LogMessage)
         {
-            string infoCode = "INFO: " + LogMessage + "\r\n";
+            string infoLine = "INFO: " + LogMessage + "\r\n";
             if(fileMutex != null)
             {
                 try
@@ -171,7 +171,7 @@ namespace PlantRecorder.Utils
                     {
                         try
                         {
-                            outputStream.Write(Encoding.ASCII.GetBytes(infoCode));
+                            outputStream.Write(Encoding.ASCII.GetBytes(infoLine));
                         }
                         finally
                         {

@@ -23,13 +23,13 @@ namespace PlantRecorder.Utils
             Android.OS.ParcelFileDescriptor pfd = null;
             try
             {
-                DocumentFile tempFile = DocumentFile.FromTreeUri(activity.ApplicationContext, targetDirUri);
-                if(tempFile.CanWrite())
+                DocumentFile targetDir = DocumentFile.FromTreeUri(activity.ApplicationContext, targetDirUri);
+                if(targetDir.CanWrite())
                 {
                     // Mode "wt" opens the new document for writing with truncation.
-                    DocumentFile dstFile = tempFile.CreateFile(mimeType, outFileName);
+                    DocumentFile dstFile = targetDir.CreateFile(mimeType, outFileName);
                     pfd = activity.ContentResolver.OpenFileDescriptor(dstFile.Uri, "wt");
-                    using(System.IO.Stream inputStream = getStream(activity, tempFile, inFileName, fromAssets))
+                    using(System.IO.Stream inputStream = getStream(activity, targetDir, inFileName, fromAssets))
                     {
                         using(FileOutputStream outputStream = new FileOutputStream(pfd.FileDescriptor))
                         {
@@ -61,7 +61,7 @@ namespace PlantRecorder.Utils
 
 
         /// <summary>
-        /// Renames the file to tempPrecursor plus its name, so Plants.xml becomes _tempPlants.xml.
+        /// Renames the file to tempPrefix plus its name, so Plants.xml becomes _tempPlants.xml.
         /// It returns true only when the file was found, and false on any exception.
         /// </summary>
         public static bool backupExisting(DocumentFile dirDocFile, string fileName)
@@ -71,7 +71,7 @@ namespace PlantRecorder.Utils
                 DocumentFile targetFile = dirDocFile.FindFile(fileName);
                 if(targetFile != null)
                 {
-                    string tempFileName = tempPrecursor + fileName;
+                    string tempFileName = tempPrefix + fileName;
                     targetFile.RenameTo(tempFileName);
                     return true;
                 }
@@ -87,7 +87,7 @@ namespace PlantRecorder.Utils
             {
                 // With temp set, this removes the copy that backupExisting renamed rather than the
                 // original file.
-                string newFileName = temp ? (tempPrecursor + fileName) : fileName;
+                string newFileName = temp ? (tempPrefix + fileName) : fileName;
                 DocumentFile targetFile = dirDocFile.FindFile(newFileName);
                 if(targetFile != null)
                 {
@@ -150,6 +150,6 @@ namespace PlantRecorder.Utils
         }
 
 
-        private static string tempPrecursor = "_temp";
+        private static string tempPrefix = "_temp";
     }
 }
