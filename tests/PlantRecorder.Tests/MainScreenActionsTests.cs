@@ -1,4 +1,4 @@
-// The main screen's actions (issue 3, jobs 5 to 9): new plant, plant actions, save, log, help and support.
+// The main screen's actions: new plant, plant actions, save, log, help and support.
 using System;
 using System.IO;
 using System.Linq;

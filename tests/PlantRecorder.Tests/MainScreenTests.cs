@@ -1,4 +1,4 @@
-// The main screen (issue 3, jobs 1 to 4): the folder, the plan, the plants on it, showing and hiding types.
+// The main screen: the folder, the plan, the plants on it, showing and hiding types.
 using System;
 using System.IO;
 using System.Linq;

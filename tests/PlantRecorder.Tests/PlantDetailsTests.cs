@@ -1,4 +1,4 @@
-// The plant details screen (issue 4): a plant's type and own details, shown and edited, sent back to the plan.
+// The plant details screen: a plant's type and own details, shown and edited, sent back to the plan.
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -28,7 +28,7 @@ namespace PlantRecorder.Tests
     // My own plan (the sample drawing as PR_plan.svg) and plant list; the main screen, then the plant's details.
     static void Open (string plant, string locale = "en-GB")
       {
-      string storage = TestPhone.New(Path.Combine(Path.GetTempPath(), "issue4-" + System.Guid.NewGuid().ToString("N")), locale);
+      string storage = TestPhone.New(Path.Combine(Path.GetTempPath(), "details-" + System.Guid.NewGuid().ToString("N")), locale);
       folder = Path.Combine(storage, "Documents", "PlantRecorder");
       Directory.CreateDirectory(folder);
       File.Copy(Path.Combine(Phone.AppDirectory, "Assets", "PR_sampleplan.svg"), Path.Combine(folder, "PR_plan.svg"));

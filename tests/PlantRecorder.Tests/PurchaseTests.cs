@@ -1,4 +1,4 @@
-// Trial and in-app purchase of all plants (issue 6): the billing stand-in answers unpaid, so the
+// Trial and in-app purchase of all plants: the billing stand-in answers unpaid, so the
 // purchased state and a store purchase are reached only from here.
 using System;
 using System.IO;
@@ -23,7 +23,7 @@ namespace PlantRecorder.Tests
     // A phone whose Documents/PlantRecorder holds a 700x700 plan and a list of 35 plants; started to the main screen.
     static MainActivity StartWith35Plants (bool hasStore = true, Purchase inStore = null)
       {
-      string storage = Path.Combine(Path.GetTempPath(), "issue6-" + Guid.NewGuid().ToString("N"));
+      string storage = Path.Combine(Path.GetTempPath(), "purchase-" + Guid.NewGuid().ToString("N"));
       string folder = Path.Combine(TestPhone.New(storage, hasStore: hasStore), "Documents", "PlantRecorder");
       if (inStore != null)
         Store.Purchases.Add(inStore);
